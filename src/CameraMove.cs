@@ -103,12 +103,12 @@ public class CameraMove : MonoBehaviour
 
     /// <summary>
     /// While a wall prop is being edited, stops the horizontal orbit once the camera gets past
-    /// elevation degrees behind that prop's facing, so the prop stays in view. Floor props (Down)
+    /// elevation degrees behind that prop's facing, so the prop stays in view. Floor props (Ground)
     /// are not limited.
     /// </summary>
     private float LimitAngle(float angle)
     {
-        if (m_UIPanelCtrl.ctrl != null && m_UIPanelCtrl.isStartEdit && m_UIPanelCtrl.ctrl.ModelDirType != ObjectDirection.Down)
+        if (m_UIPanelCtrl.ctrl != null && m_UIPanelCtrl.isStartEdit && m_UIPanelCtrl.ctrl.ModelDirType != ObjectDirection.Ground)
         {
             Transform target = m_UIPanelCtrl.ctrl.transform;
             float targetAngle = GetTargetAngle(target);

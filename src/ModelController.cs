@@ -1,4 +1,3 @@
-using VRCMgr;
 using System.Collections.Generic;
 using UnityEngine;
 using DG.Tweening;

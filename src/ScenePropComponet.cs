@@ -1,4 +1,3 @@
-using VRCMgr;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using DG.Tweening;

@@ -5,7 +5,6 @@ using UnityEngine.UI;
 using UnityEngine.Events;
 using DG.Tweening;
 using System.Linq;
-using UnityEngine.SceneManagement;
 using UnityEngine.EventSystems;
 
 public class UIPanelCtrl : MonoBehaviour
