@@ -126,9 +126,8 @@ public class UIResView : MonoBehaviour
         {
             if (isOpen)
             {
-                // Passing the first type item closes the open menu. If a different parent type is
-                // current, SetResTypeItemState re-enters itself and opens that item instead.
-                SetResTypeItemState(resTypeItemList[0]);
+                // Passing the current parent type item closes the open menu.
+                SetResTypeItemState(resTypeItemList.Find(F => F.ParentType == -1 && F.Type == (int)currResType));
             }
         });
 

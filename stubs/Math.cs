@@ -88,6 +88,8 @@ namespace UnityEngine
             set { if (i == 0) x = value; else if (i == 1) y = value; else if (i == 2) z = value; else w = value; }
         }
         public static Vector4 operator *(Vector4 a, float d) => new Vector4(a.x * d, a.y * d, a.z * d, a.w * d);
+        public static bool operator ==(Vector4 a, Vector4 b) => Math.Abs(a.x - b.x) + Math.Abs(a.y - b.y) + Math.Abs(a.z - b.z) + Math.Abs(a.w - b.w) < 1e-4f;
+        public static bool operator !=(Vector4 a, Vector4 b) => !(a == b);
         public static implicit operator Vector4(Vector3 v) => new Vector4(v.x, v.y, v.z, 0);
         public static implicit operator Vector4(Color c) => new Vector4(c.r, c.g, c.b, c.a);
         public override string ToString() => $"({x:F2}, {y:F2}, {z:F2}, {w:F2})";

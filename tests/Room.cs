@@ -1,0 +1,62 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>Drives the room scene as the host does: clicks invoke onClick, the mouse is set per frame.</summary>
+static class Room
+{
+    public static RoomScene Start()
+    {
+        var scene = RoomScene.Load();
+        scene.Frames(1);
+        return scene;
+    }
+
+    public static void Click(this RoomScene s, Button b)
+    {
+        b.onClick.Invoke();
+        s.Frames(1);
+    }
+
+    /// <summary>A visible category, sub-category or filter entry, by its text.</summary>
+    public static Button Entry(this RoomScene s, string text) => Entries(s).FirstOrDefault(b => b.GetComponentInChildren<Text>().text == text);
+
+    public static Button[] Entries(this RoomScene s) => s.View.ResTypeContent.GetComponentsInChildren<Button>()
+        .Concat(s.View.ScreenContent.GetComponentsInChildren<Button>()).Where(b => b.gameObject.activeInHierarchy).ToArray();
+
+    public static void Open(this RoomScene s, string category, string child)
+    {
+        s.Click(s.Entry(category));
+        s.Click(s.Entry(child));
+    }
+
+    public static ResItem[] AllItems(this RoomScene s) =>
+        s.View.ResItemContent.Cast<Transform>().Select(t => t.GetComponent<ResItem>()).Where(r => r.ResData != null).ToArray();
+
+    /// <summary>The visible list items.</summary>
+    public static ResItem[] Items(this RoomScene s) => s.AllItems().Where(r => r.gameObject.activeSelf).ToArray();
+
+    public static ResItem Item(this RoomScene s, string name, bool template = true) =>
+        s.AllItems().First(r => r.ShowName.text == name && r.isTemplate == template);
+
+    /// <summary>Opens the category and places its first template, waiting for the delayed snapping.</summary>
+    public static ModelController Place(this RoomScene s, string category, string child)
+    {
+        if (!s.Entry(category).gameObject.activeInHierarchy || s.View.TipsShowText.text != category + "/" + child) s.Open(category, child);
+        s.Click(s.Items().First(r => r.isTemplate && r.ShowName.text != "默认类型").GetComponent<Button>());
+        s.Frames(5);
+        return s.Panel.ctrl;
+    }
+
+    /// <summary>A mouse-down frame at a screen point, then the button released.</summary>
+    public static void MouseClick(this RoomScene s, Vector3 screen)
+    {
+        Input.mousePosition = screen;
+        Input.SetMouseButton(0, true);
+        s.Frames(1);
+        Input.SetMouseButton(0, false);
+        s.Frames(1);
+    }
+
+    public static Vector3 Screen(Vector3 world) => Camera.main.WorldToScreenPoint(world);
+}
