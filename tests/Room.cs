@@ -1,5 +1,6 @@
 using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 /// <summary>Drives the room scene as the host does: clicks invoke onClick, the mouse is set per frame.</summary>
@@ -8,7 +9,8 @@ static class Room
     public static RoomScene Start()
     {
         var scene = RoomScene.Load();
-        scene.Frames(1);
+        // The near wall's fade takes 0.2 s.
+        scene.Frames(15);
         return scene;
     }
 
@@ -42,7 +44,8 @@ static class Room
     /// <summary>Opens the category and places its first template, waiting for the delayed snapping.</summary>
     public static ModelController Place(this RoomScene s, string category, string child)
     {
-        if (!s.Entry(category).gameObject.activeInHierarchy || s.View.TipsShowText.text != category + "/" + child) s.Open(category, child);
+        if (s.Entry(child) == null) s.Click(s.Entry(category));
+        s.Click(s.Entry(child));
         s.Click(s.Items().First(r => r.isTemplate && r.ShowName.text != "默认类型").GetComponent<Button>());
         s.Frames(5);
         return s.Panel.ctrl;
@@ -55,6 +58,26 @@ static class Room
         Input.SetMouseButton(0, true);
         s.Frames(1);
         Input.SetMouseButton(0, false);
+        s.Frames(1);
+    }
+
+    /// <summary>Drags the edit handle from where it is to the screen points of the world points, a frame each.</summary>
+    public static void Drag(this RoomScene s, params Vector3[] worldPoints)
+    {
+        var data = new PointerEventData(s.Events);
+        s.Events.pointerOverGameObject = true;
+        Input.mousePosition = s.Handle.BtnGroup.position;
+        Input.SetMouseButton(0, true);
+        s.Handle.OnPointerDown(data);
+        s.Frames(1);
+        foreach (var p in worldPoints)
+        {
+            Input.mousePosition = Screen(p);
+            s.Handle.OnDrag(data);
+            s.Frames(1);
+        }
+        Input.SetMouseButton(0, false);
+        s.Events.pointerOverGameObject = false;
         s.Frames(1);
     }
 

@@ -1,0 +1,170 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class PropTests
+{
+    static bool OnCell(float v) => System.Math.Abs(System.Math.Abs(v * 10) % 2 - 1) < 1e-3;
+
+    [Fact]
+    public void R5_PlaceAGroundProp()
+    {
+        var s = Room.Start();
+        s.Open("家具", "沙发");
+        var template = s.Item("沙发");
+        var sofa = s.Place("家具", "沙发");
+
+        Assert.Equal("offset", sofa.transform.GetChild(0).name);
+        Assert.Same(sofa.ModelTrans.parent, sofa.OffsetTrans);
+        Assert.Equal(6, sofa.GridGroup.Count);
+        Assert.True(OnCell(sofa.transform.position.x) && OnCell(sofa.transform.position.z), sofa.transform.position.ToString());
+        Assert.Equal(0, sofa.transform.position.y, 3);
+        Assert.Equal(sofa.transform.position, sofa.InitPos);
+
+        Assert.Equal("Sofa", s.Panel.ShowNameText.text);
+        Assert.True(s.Handle.BtnGroup.gameObject.activeSelf);
+        Assert.True(Room.Screen(sofa.transform.position) == s.Handle.BtnGroup.position);
+        Assert.False(s.Handle.collectBtn.gameObject.activeSelf);
+        Assert.True(MeshGridHandler.instance.PanelGridDatas[0].Renderer.gameObject.activeSelf);
+        Assert.Equal("×4", template.CountText.text);
+        var placed = s.Item("沙发", template: false);
+        Assert.Equal(0, placed.ResData.Id);
+        Assert.NotEqual(template.ResData.Id, placed.ResData.Id);
+        Assert.Equal(150, s.View.btnListRect.anchoredPosition.x);
+    }
+
+    [Fact]
+    public void R5_PlaceAWallPropOnTheWallFacingTheCamera()
+    {
+        var s = Room.Start();
+        var picture = s.Place("家具", "画框");
+        Assert.Equal(ObjectDirection.Forward, picture.ModelDirType);
+        Assert.Equal(4, picture.GridGroup.Count);
+        Assert.Equal(180, picture.transform.eulerAngles.y, 3);
+        var p = picture.transform.position;
+        Assert.True(p.z > 1.95f && p.z < 2, p.ToString());
+        Assert.True(OnCell(p.x) && OnCell(p.y), p.ToString());
+        var wall = MeshGridHandler.instance.PanelGridDatas.Find(d => d.Dir == ObjectDirection.Forward);
+        Assert.True(wall.Renderer.gameObject.activeSelf);
+        Assert.Empty(picture.ProhibitGridLists);
+    }
+}
+
+public class PropEditTests
+{
+    static Vector3 Floor(float x, float z) => new Vector3(x, 0, z);
+    static Sprite SureSprite(RoomScene s) => s.Handle.SureBtn.GetComponent<Image>().sprite;
+
+    [Fact]
+    public void R6_DragFollowsFloorCellsAndStopsAtTheEdge()
+    {
+        var s = Room.Start();
+        var sofa = s.Place("家具", "沙发");
+        s.Drag(Floor(0.5f, 0.5f));
+        Assert.True(Floor(0.5f, 0.5f) == sofa.transform.position, sofa.transform.position.ToString());
+
+        s.Drag(Enumerable.Range(3, 8).Select(i => Floor(0.5f, 0.1f + 0.2f * i)).ToArray());
+        Assert.True(Floor(0.5f, 1.7f) == sofa.transform.position, sofa.transform.position.ToString());
+        Assert.Equal(1.9f, sofa.FirstGrid.position.z, 3);
+        Assert.Empty(sofa.ProhibitGridLists);
+    }
+
+    [Fact]
+    public void R6_ACellOfAnotherSurfaceSendsTheHandleBack()
+    {
+        var s = Room.Start();
+        var sofa = s.Place("家具", "沙发");
+        var before = sofa.transform.position;
+        s.Drag(new Vector3(0.1f, 1.5f, 2));
+        Assert.True(before == sofa.transform.position);
+        Assert.True(Room.Screen(before) == s.Handle.BtnGroup.position);
+    }
+
+    [Fact]
+    public void R7_RotateTurnsFloorPropsAboutYAndWallPropsAboutZ()
+    {
+        var s = Room.Start();
+        var sofa = s.Place("家具", "沙发");
+        s.Click(s.Handle.RotaBtn);
+        Assert.Equal(90, sofa.transform.eulerAngles.y, 3);
+        s.Click(s.Handle.SureBtn);
+
+        var picture = s.Place("家具", "画框");
+        s.Click(s.Handle.RotaBtn);
+        Assert.Equal(90, picture.transform.eulerAngles.z, 3);
+        Assert.Equal(180, picture.transform.eulerAngles.y, 3);
+    }
+
+    [Fact]
+    public void R8_R9_BlockedCellsRefuseConfirmUntilMovedClear()
+    {
+        var s = Room.Start();
+        var sofa = s.Place("家具", "沙发");
+        s.Click(s.Handle.SureBtn);
+        Assert.False(sofa.isCreateState);
+        Assert.Null(s.Panel.ctrl);
+        Assert.All(sofa.GridGroup, g => Assert.False(g.GetComponent<MeshRenderer>().enabled));
+        Assert.All(sofa.GridGroup, g => Assert.True(g.GetComponent<Collider>().enabled));
+        Assert.False(s.Handle.BtnGroup.gameObject.activeSelf);
+        Assert.False(MeshGridHandler.instance.PanelGridDatas[0].Renderer.gameObject.activeSelf);
+
+        var table = s.Place("家具", "桌子");
+        Assert.NotEmpty(table.ProhibitGridLists);
+        Assert.Equal("UnAllow", SureSprite(s).name);
+        var red = table.GridGroup[table.ProhibitGridLists[0]].GetComponent<MeshRenderer>().material.GetColor("_Color");
+        Assert.Equal(new Color(1, 0, 0, 0.3f), red);
+        s.Click(s.Handle.SureBtn);
+        Assert.Same(table, s.Panel.ctrl);
+        Assert.True(table.isCreateState);
+
+        s.Drag(Floor(-0.9f, -0.9f));
+        Assert.Empty(table.ProhibitGridLists);
+        Assert.Equal("Sure", SureSprite(s).name);
+        s.Click(s.Handle.SureBtn);
+        Assert.False(table.isCreateState);
+        Assert.Equal(table.transform.position, table.InitPos);
+    }
+
+    [Fact]
+    public void R8_CellsOverNoRoomCellAreBlocked()
+    {
+        var s = Room.Start();
+        var sofa = s.Place("家具", "沙发");
+        s.Drag(Floor(0.5f, 1.9f));
+        Assert.Equal(3, sofa.ProhibitGridLists.Count);
+        Assert.Equal("UnAllow", SureSprite(s).name);
+    }
+
+    [Fact]
+    public void R8_CarpetMayLieUnderAProp()
+    {
+        var s = Room.Start();
+        var carpet = s.Place("家具", "地毯");
+        s.Click(s.Handle.SureBtn);
+        var sofa = s.Place("家具", "沙发");
+        s.Drag(carpet.transform.position);
+        Assert.Empty(sofa.ProhibitGridLists);
+        s.Click(s.Handle.SureBtn);
+
+        var second = s.Place("家具", "地毯");
+        s.Drag(carpet.transform.position + new Vector3(0.2f, 0, 0));
+        Assert.NotEmpty(second.ProhibitGridLists);
+    }
+
+    [Fact]
+    public void R9_APlantDroppedOnTheTableTopStandsOnIt()
+    {
+        var s = Room.Start();
+        var table = s.Place("家具", "桌子");
+        s.Click(s.Handle.SureBtn);
+        var plant = s.Place("家具", "盆栽");
+        var top = table.TopGridItems[0].transform.position;
+        s.Drag(Floor(-1.1f, -1.1f), top);
+        Assert.Empty(plant.ProhibitGridLists);
+        s.Click(s.Handle.SureBtn);
+        Assert.Same(table.transform, plant.transform.parent);
+        Assert.Equal(table.ModleHeight, plant.transform.position.y, 3);
+        Assert.Equal(0.5f, table.ModleHeight, 3);
+    }
+}
