@@ -168,3 +168,82 @@ public class PropEditTests
         Assert.Equal(0.5f, table.ModleHeight, 3);
     }
 }
+
+public class PropSelectTests
+{
+    [Fact]
+    public void R10_CancelCollectsANewPropAndResetsAPlacedOne()
+    {
+        var s = Room.Start();
+        var sofa = s.Place("家具", "沙发");
+        s.Click(s.View.CancelBtn);
+        Assert.False(sofa);
+        Assert.Equal("×5", s.Item("沙发").CountText.text);
+
+        sofa = s.Place("家具", "沙发");
+        var placed = sofa.transform.position;
+        s.Click(s.Handle.SureBtn);
+        s.MouseClick(Room.Screen(sofa.transform.position + Vector3.up * 0.2f));
+        Assert.Same(sofa, s.Panel.ctrl);
+        s.Drag(new Vector3(-0.5f, 0, -0.5f));
+        Assert.False(placed == sofa.transform.position);
+        s.Click(s.Handle.CancelBtn);
+        Assert.True(placed == sofa.transform.position);
+    }
+
+    [Fact]
+    public void R11_CollectRemovesThePropAndReturnsItsCount()
+    {
+        var s = Room.Start();
+        var table = s.Place("家具", "桌子");
+        s.Click(s.Handle.SureBtn);
+        int panels = MeshGridHandler.instance.PanelGridDatas.Count;
+        s.MouseClick(Room.Screen(table.transform.position + Vector3.up * 0.3f));
+        Assert.True(s.Handle.collectBtn.gameObject.activeSelf);
+        Assert.Equal("×4", s.Item("茶几").CountText.text);
+        s.Click(s.Handle.collectBtn);
+        s.Frames(5);
+        Assert.False(table);
+        Assert.Equal(panels - 1, MeshGridHandler.instance.PanelGridDatas.Count);
+        Assert.Equal("×5", s.Item("茶几").CountText.text);
+        Assert.DoesNotContain(s.AllItems(), r => !r.isTemplate);
+        Assert.Equal(0, s.View.btnListRect.anchoredPosition.x);
+        Assert.Empty(s.Panel.modelControllers);
+    }
+
+    [Fact]
+    public void R12_SelectAPlacedPropByClickOrListItem()
+    {
+        var s = Room.Start();
+        var sofa = s.Place("家具", "沙发");
+        s.Click(s.Handle.SureBtn);
+        s.MouseClick(Room.Screen(sofa.transform.position + Vector3.up * 0.2f));
+        Assert.Same(sofa, s.Panel.ctrl);
+        Assert.Equal("Sofa", s.Panel.ShowNameText.text);
+        Assert.True(s.Handle.collectBtn.gameObject.activeSelf);
+        s.Click(s.Handle.SureBtn);
+
+        s.Click(s.Item("沙发", template: false).GetComponent<Button>());
+        Assert.Same(sofa, s.Panel.ctrl);
+        s.Click(s.Handle.SureBtn);
+
+        // A click on a placed prop is refused while another prop is selected.
+        var table = s.Place("家具", "桌子");
+        s.Drag(new Vector3(-0.9f, 0, -0.9f));
+        s.MouseClick(Room.Screen(sofa.transform.position + Vector3.up * 0.2f));
+        Assert.Same(table, s.Panel.ctrl);
+    }
+
+    [Fact]
+    public void R12_AListItemIsRefusedWhileItsWallIsFaded()
+    {
+        var s = Room.Start();
+        var picture = s.Place("家具", "画框");
+        s.Click(s.Handle.SureBtn);
+        // Orbit half a turn: the camera now looks through the picture's wall.
+        s.Orbit(180);
+        Assert.False(s.Walls[ObjectDirection.Forward].activeSelf);
+        s.Click(s.Item("画框", template: false).GetComponent<Button>());
+        Assert.Null(s.Panel.ctrl);
+    }
+}

@@ -81,5 +81,19 @@ static class Room
         s.Frames(1);
     }
 
+    /// <summary>Holds the left button and moves the mouse sideways over some frames (5 degrees a mouse unit).</summary>
+    public static void Orbit(this RoomScene s, float degrees, float up = 0, int frames = 10)
+    {
+        Input.SetMouseButton(0, true);
+        for (int i = 0; i <= frames; i++)
+        {
+            Input.SetAxis("Mouse X", i < frames ? degrees / 5 / frames : 0);
+            Input.SetAxis("Mouse Y", i < frames ? -up / 5 / frames : 0);
+            s.Frames(1);
+        }
+        Input.SetMouseButton(0, false);
+        s.Frames(20);
+    }
+
     public static Vector3 Screen(Vector3 world) => Camera.main.WorldToScreenPoint(world);
 }
