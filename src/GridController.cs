@@ -160,8 +160,12 @@ public class GridController : MonoBehaviour
     public void ChangeAllowState()
     {
         // Flips the cell's own allow flag; a cell with isAllow false always reports prohibited
-        // through ShowEditState.
+        // through ShowEditState, and an exempt cell leaves the model's prohibited list.
         isAllow = !isAllow;
+        if (!isAllow)
+        {
+            m_modelCtrl.ProhibitGrids(index, false);
+        }
         ShowEditState();
     }
 

@@ -381,9 +381,10 @@ public class MeshGridHandler : SingletonMonoBehaviour<MeshGridHandler>
                 case ObjectDirection.Back:
                     for (int i = 0; i < Data.GridItems.Count; i++)
                     {
-                        // Index % 10 treats the index as carrying the row digit, so this assumes
-                        // fewer than ten of what it counts per grid line.
-                        if (Data.GridItems[i].Index % 10 >= ctrl.hCount)
+                        // Cells are stored top row first, so the row counted from the bottom is
+                        // rows - 1 - Index / widthCount. The snapped door stands one row up, so its
+                        // top row is row hCount and the rows past it are above the door.
+                        if (Data.hightCount - 1 - Data.GridItems[i].Index / Data.widthCount > ctrl.hCount)
                         {
                             Data.GridItems[i].gameObject.SetActive(false);
                         }
