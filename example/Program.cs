@@ -9,13 +9,14 @@ public static class Program
 {
     public static void Main(string[] args)
     {
-        int frames = 30;
-        foreach (var a in args) int.TryParse(a, out frames);
+        int frames = -1;
+        foreach (var a in args) if (int.TryParse(a, out int n)) frames = n;
         if (Array.IndexOf(args, "renderer") >= 0)
         {
-            Console.WriteLine(RendererScene.Run(frames == 30 ? 10 : frames));
+            Console.WriteLine(RendererScene.Run(frames < 0 ? 10 : frames));
             return;
         }
+        if (frames < 0) frames = 30;
         var scene = RoomScene.Load();
         scene.Frames(frames);
         Console.WriteLine($"frames run: {Time.frameCount}{(EngineHost.quitRequested ? " (quit)" : "")}");
