@@ -184,7 +184,7 @@ namespace UnityEngine
         internal static Texture2D FromFile(string path)
         {
             var head = new byte[24];
-            using (var f = File.OpenRead(path)) f.Read(head, 0, head.Length);
+            using (var f = File.OpenRead(path)) f.ReadExactly(head);
             bool png = head[1] == 'P' && head[2] == 'N' && head[3] == 'G';
             int w = png ? head[16] << 24 | head[17] << 16 | head[18] << 8 | head[19] : 1;
             int h = png ? head[20] << 24 | head[21] << 16 | head[22] << 8 | head[23] : 1;
@@ -314,10 +314,9 @@ namespace UnityEngine
         public static T Load<T>(string path) where T : Object
         {
             if (assets.TryGetValue(path, out var a) && a is T t) return t;
-            if (!typeof(T).IsAssignableFrom(typeof(Texture2D))) return null;
-            var file = Directory.Exists(Path.GetDirectoryName(Path.Combine(Application.dataPath, "Resources", path)))
-                ? Directory.GetFiles(Path.GetDirectoryName(Path.Combine(Application.dataPath, "Resources", path)), Path.GetFileName(path) + ".*")
-                    .FirstOrDefault(f => !f.EndsWith(".meta")) : null;
+            string folder = Path.GetDirectoryName(Path.Combine(Application.dataPath, "Resources", path));
+            if (!typeof(T).IsAssignableFrom(typeof(Texture2D)) || !Directory.Exists(folder)) return null;
+            var file = Directory.GetFiles(folder, Path.GetFileName(path) + ".*").FirstOrDefault(f => !f.EndsWith(".meta"));
             if (file == null) return null;
             var tex = Texture2D.FromFile(file);
             assets[path] = tex;

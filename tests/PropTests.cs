@@ -153,6 +153,22 @@ public class PropEditTests
     }
 
     [Fact]
+    public void R8_AStickerIsBlockedOnlyByAnotherSticker()
+    {
+        var s = Room.Start();
+        var picture = s.Place("家具", "画框");
+        s.Click(s.Handle.SureBtn);
+        var window = s.Place("装潢", "窗户");
+        s.Drag(picture.transform.position);
+        Assert.Empty(window.ProhibitGridLists);
+        s.Click(s.Handle.SureBtn);
+
+        var second = s.Place("装潢", "窗户");
+        s.Drag(window.transform.position + Vector3.up * 0.2f);
+        Assert.NotEmpty(second.ProhibitGridLists);
+    }
+
+    [Fact]
     public void R9_APlantDroppedOnTheTableTopStandsOnIt()
     {
         var s = Room.Start();
