@@ -136,35 +136,21 @@ public class PropEditTests
         Assert.Equal("UnAllow", SureSprite(s).name);
     }
 
-    [Fact]
-    public void R8_CarpetMayLieUnderAProp()
+    [Theory]
+    [InlineData("家具", "地毯", "家具", "沙发", 0.2f, 0)]
+    [InlineData("装潢", "窗户", "家具", "画框", 0, 0.2f)]
+    public void R8_ACarpetOrStickerIsBlockedOnlyByItsOwnKind(string category, string sticker, string propCategory, string prop, float dx, float dy)
     {
         var s = Room.Start();
-        var carpet = s.Place("家具", "地毯");
+        var first = s.Place(category, sticker);
         s.Click(s.Handle.SureBtn);
-        var sofa = s.Place("家具", "沙发");
-        s.Drag(carpet.transform.position);
-        Assert.Empty(sofa.ProhibitGridLists);
-        s.Click(s.Handle.SureBtn);
-
-        var second = s.Place("家具", "地毯");
-        s.Drag(carpet.transform.position + new Vector3(0.2f, 0, 0));
-        Assert.NotEmpty(second.ProhibitGridLists);
-    }
-
-    [Fact]
-    public void R8_AStickerIsBlockedOnlyByAnotherSticker()
-    {
-        var s = Room.Start();
-        var picture = s.Place("家具", "画框");
-        s.Click(s.Handle.SureBtn);
-        var window = s.Place("装潢", "窗户");
-        s.Drag(picture.transform.position);
-        Assert.Empty(window.ProhibitGridLists);
+        var over = s.Place(propCategory, prop);
+        s.Drag(first.transform.position);
+        Assert.Empty(over.ProhibitGridLists);
         s.Click(s.Handle.SureBtn);
 
-        var second = s.Place("装潢", "窗户");
-        s.Drag(window.transform.position + Vector3.up * 0.2f);
+        var second = s.Place(category, sticker);
+        s.Drag(first.transform.position + new Vector3(dx, dy, 0));
         Assert.NotEmpty(second.ProhibitGridLists);
     }
 
