@@ -6,7 +6,7 @@ using UnityEngine;
 
 namespace DG.Tweening
 {
-    public enum Ease { Unset, Linear, InQuad, OutQuad }
+    public enum Ease { Unset, Linear, OutQuad }
 
     public delegate T DOGetter<out T>();
     public delegate void DOSetter<in T>(T value);
@@ -22,7 +22,7 @@ namespace DG.Tweening
         public Tween SetEase(Ease e) { ease = e; return this; }
         public Tween OnComplete(TweenCallback action) { onComplete = action; return this; }
 
-        float Eased(float t) => ease == Ease.Linear ? t : ease == Ease.InQuad ? t * t : t * (2 - t);
+        float Eased(float t) => ease == Ease.Linear ? t : t * (2 - t);
 
         /// <summary>Advances the tween; true once it has ended.</summary>
         internal bool Advance(float dt)

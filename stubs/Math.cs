@@ -63,7 +63,6 @@ namespace UnityEngine
             double c = Math.Clamp(Dot(from, to) / den, -1, 1);
             return (float)(Math.Acos(c) * 180 / Math.PI);
         }
-        public static Vector3 Lerp(Vector3 a, Vector3 b, float t) => a + (b - a) * Mathf.Clamp01(t);
         public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
         public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
         public static Vector3 operator -(Vector3 a) => new Vector3(-a.x, -a.y, -a.z);
@@ -315,10 +314,8 @@ namespace UnityEngine
         public Color(float r, float g, float b, float a) { this.r = r; this.g = g; this.b = b; this.a = a; }
         public Color(float r, float g, float b) : this(r, g, b, 1) { }
         public static Color red => new Color(1, 0, 0);
-        public static Color green => new Color(0, 1, 0);
         public static Color black => new Color(0, 0, 0);
         public static Color white => new Color(1, 1, 1);
-        public static Color clear => new Color(0, 0, 0, 0);
         public static bool operator ==(Color x, Color y) => Math.Abs(x.r - y.r) + Math.Abs(x.g - y.g) + Math.Abs(x.b - y.b) + Math.Abs(x.a - y.a) < 1e-5f;
         public static bool operator !=(Color x, Color y) => !(x == y);
         public override bool Equals(object o) => o is Color c && c == this;
@@ -338,15 +335,12 @@ namespace UnityEngine
         public static float Abs(float v) => Math.Abs(v);
         public static float Tan(float v) => (float)Math.Tan(v);
         public static float Max(float a, float b) => Math.Max(a, b);
-        public static float Min(float a, float b) => Math.Min(a, b);
-        public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
     }
 
     public static class Random
     {
         static System.Random rng = new System.Random();
         public static float Range(float min, float max) => min + (float)rng.NextDouble() * (max - min);
-        public static int Range(int min, int max) => rng.Next(min, max);
     }
 
     public struct Bounds

@@ -7,7 +7,7 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-    public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSave = 52, HideAndDontSave = 61 }
+    public enum HideFlags { None = 0, HideInHierarchy = 1 }
 
     public class Object
     {
@@ -219,8 +219,7 @@ namespace UnityEngine
 
         internal override Object CloneObject()
         {
-            var map = new Dictionary<Object, Object>();
-            var go = gameObject.Tree().First();
+            var go = transform.root.gameObject;
             var copy = (GameObject)go.CloneObject();
             // The component sits at the same place in the copied hierarchy.
             var path = new List<int>();
@@ -244,7 +243,6 @@ namespace UnityEngine
                 if (this is MonoBehaviour mb) { if (value) mb.TryEnable(); else mb.TryDisable(); }
             }
         }
-        public bool isActiveAndEnabled => enabled && gameObject.activeInHierarchy;
     }
 
     public class MonoBehaviour : Behaviour
@@ -363,10 +361,9 @@ namespace UnityEngine
             }
         }
 
-        public Matrix4x4 worldToLocalMatrix => localToWorldMatrix.inverse;
         public Vector3 TransformDirection(Vector3 d) => rotation * d;
         public Vector3 TransformPoint(Vector3 p) => localToWorldMatrix.MultiplyPoint3x4(p);
-        public Vector3 InverseTransformPoint(Vector3 p) => worldToLocalMatrix.MultiplyPoint3x4(p);
+        public Vector3 InverseTransformPoint(Vector3 p) => localToWorldMatrix.inverse.MultiplyPoint3x4(p);
     }
 
     /// <summary>The canvas is screen space, so position is a screen position in pixels.</summary>

@@ -159,8 +159,6 @@ namespace UnityEngine
         }
 
         public void Apply() { }
-        public Color GetPixel(int x, int y) => pixels[y * width + x];
-        public void SetPixel(int x, int y, Color c) => pixels[y * width + x] = c;
 
         /// <summary>A JPEG of the pixels, through StbImageWriteSharp.</summary>
         public byte[] EncodeToJPG(int quality = 75)
