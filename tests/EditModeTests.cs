@@ -23,12 +23,11 @@ public class EditModeTests
         Assert.False(table.gameObject.activeSelf);
         Assert.All(sofa.GridGroup, g => Assert.True(g.GetComponent<MeshRenderer>().enabled));
 
-        var log = new StringWriter();
-        var console = Console.Out;
-        Console.SetOut(log);
-        foreach (var i in new[] { 0, 1, 2, 2 }) s.MouseClick(Room.Screen(sofa.GridGroup[i].transform.position));
-        Console.SetOut(console);
-        Assert.Contains("添加不检测的下标：1", log.ToString());
+        string log = Room.Logged(() =>
+        {
+            foreach (var i in new[] { 0, 1, 2, 2 }) s.MouseClick(Room.Screen(sofa.GridGroup[i].transform.position));
+        });
+        Assert.Contains("添加不检测的下标：1", log);
         Assert.False(sofa.GridGroup[0].isAllow);
         Assert.True(sofa.GridGroup[2].isAllow);
         Assert.Equal(new Color(1, 0, 0, 0.3f), sofa.GridGroup[0].GetComponent<MeshRenderer>().material.GetColor("_Color"));

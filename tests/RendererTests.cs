@@ -8,15 +8,6 @@ using Xunit;
 
 public class RendererTests
 {
-    static string Logged(Action action)
-    {
-        var log = new StringWriter();
-        var console = Console.Out;
-        Console.SetOut(log);
-        try { action(); } finally { Console.SetOut(console); }
-        return log.ToString();
-    }
-
     [Fact]
     public void L1_ShadowCasterFollowsCameraAndTargetAndHandsOnItsMatrices()
     {
@@ -67,7 +58,7 @@ public class RendererTests
     {
         var s = RendererScene.Load();
         EngineHost.RunFrame();
-        string log = Logged(() =>
+        string log = Room.Logged(() =>
         {
             var caster = new GameObject("Second Caster").AddComponent<CMShadowCaster>();
             var gi = new GameObject("Second GI").AddComponent<GIManager>();
@@ -104,7 +95,7 @@ public class RendererTests
     {
         var s = RendererScene.Load();
         s.GI.lightProbes = null;
-        Assert.Contains("找不到对应的 LightProbes 数据", Logged(() => s.GI.LoadGI()));
+        Assert.Contains("找不到对应的 LightProbes 数据", Room.Logged(() => s.GI.LoadGI()));
         s.GI.SetAmbient(3, Color.white);
     }
 

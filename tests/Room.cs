@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -93,6 +95,16 @@ static class Room
         }
         Input.SetMouseButton(0, false);
         s.Frames(20);
+    }
+
+    /// <summary>What the action prints to the console, where Debug.Log writes.</summary>
+    public static string Logged(Action action)
+    {
+        var log = new StringWriter();
+        var console = Console.Out;
+        Console.SetOut(log);
+        try { action(); } finally { Console.SetOut(console); }
+        return log.ToString();
     }
 
     public static Vector3 Screen(Vector3 world) => Camera.main.WorldToScreenPoint(world);
