@@ -273,7 +273,7 @@ namespace UnityEngine
 
         internal void TryEnable()
         {
-            if (awoken && enabled && !enableCalled && !pendingDestroy && gameObject.activeInHierarchy) { enableCalled = true; Call("OnEnable"); }
+            if (awoken && enabled && !enableCalled && gameObject.activeInHierarchy) { enableCalled = true; Call("OnEnable"); }
         }
 
         internal void TryDisable()

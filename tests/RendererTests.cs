@@ -68,6 +68,8 @@ public class RendererTests
         Assert.Contains("已经存在CMShadowCaster", log);
         Assert.Contains("已经存在GIManager", log);
         Assert.Same(s.ShadowCaster, CMRenderSettings.shadowCaster);
+        Assert.True(CMShadowCasterFeature.cmShadowCasterOn);
+        Assert.True(s.ShadowCaster.shadowHandle);
         Assert.Same(s.GI, CMRenderSettings.giManager);
     }
 
@@ -148,8 +150,10 @@ public class RendererTests
         var jpg = File.ReadAllBytes(path);
         Assert.Equal(new byte[] { 0xFF, 0xD8 }, jpg.Take(2));
         Assert.Null(Camera.main.targetTexture);
+        Assert.ThrowsAny<IOException>(() => Utils.ScreenShot(8, 8, Path.Combine(path, "no-folder", "x.jpg")));
+        Assert.Null(Camera.main.targetTexture);
 
-        Assert.Equal("Assets/a/b.png/", Utils.TrunToAssetsPath("/home/p/Assets/a/b.png"));
+        Assert.Equal("Assets/a/b.png", Utils.TrunToAssetsPath("/home/p/Assets/a/b.png"));
         Assert.Equal("a", Utils.GetDirectoryName("Assets/a/b.png"));
         Assert.Equal("", Utils.GetDirectoryName("b.png"));
 

@@ -36,6 +36,13 @@ namespace Sollevia.Renderer
         /// </summary>
         protected virtual void InitializeMaterial(string shaderPath)
         {
+            // The instance made by an earlier call (OnValidate runs on each inspector change) is
+            // destroyed, not left behind.
+            if (material)
+            {
+                Utils.DestroyObject(material);
+            }
+
             // If the shader is not found, constructing the material fails, so the path must match
             // a shader included in the build.
             material = new Material(Shader.Find(shaderPath));

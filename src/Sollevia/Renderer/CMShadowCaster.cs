@@ -175,9 +175,10 @@ namespace Sollevia.Renderer
         private void Awake()
         {
             // Only one caster is allowed; a second copy removes itself, but the existing one stays
-            // registered.
+            // registered. Disabled first, the copy gets no OnEnable before the deferred destroy.
             if (CMRenderSettings.shadowCaster)
             {
+                enabled = false;
                 Utils.DestroyObject(this);
                 Debug.LogError("已经存在CMShadowCaster，请勿重复创建！");
                 return;
@@ -228,7 +229,11 @@ namespace Sollevia.Renderer
 
         private void OnDestroy()
         {
-            ReleaseShadowCaster();
+            // A copy that removed itself never registered and leaves the shared shadow alone.
+            if (CMRenderSettings.shadowCaster == this)
+            {
+                ReleaseShadowCaster();
+            }
         }
     }
 }

@@ -124,8 +124,7 @@ namespace Sollevia.Renderer
 
         private void OnValidate()
         {
-            // Recreates the material on each inspector change, replacing the previous instance
-            // without destroying it.
+            // Recreates the material on each inspector change; the previous instance is destroyed.
             InitializeMaterial(shaderPath);
             SendMapToGPU();
         }

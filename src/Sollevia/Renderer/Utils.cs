@@ -11,17 +11,28 @@ namespace Sollevia.Renderer
             RenderTexture rt =
                 RenderTexture.GetTemporary(pixelWidth, pixelHeight, 0, RenderTextureFormat.ARGB32);
             Camera.main.targetTexture = rt;
-            Camera.main.Render();
+            Texture2D image = null;
+            try
+            {
+                Camera.main.Render();
 
-            RenderTexture.active = rt;
-            Texture2D image = new Texture2D(pixelWidth, pixelHeight, TextureFormat.RGB24, false);
-            image.ReadPixels(new Rect(0, 0, pixelWidth, pixelHeight), 0, 0);
-            image.Apply();
+                RenderTexture.active = rt;
+                image = new Texture2D(pixelWidth, pixelHeight, TextureFormat.RGB24, false);
+                image.ReadPixels(new Rect(0, 0, pixelWidth, pixelHeight), 0, 0);
+                image.Apply();
 
-            File.WriteAllBytes(path, image.EncodeToJPG());
-
-            Camera.main.targetTexture = null;
-            RenderTexture.ReleaseTemporary(rt);
+                File.WriteAllBytes(path, image.EncodeToJPG());
+            }
+            finally
+            {
+                // Released and reset even when the write fails.
+                Camera.main.targetTexture = null;
+                RenderTexture.ReleaseTemporary(rt);
+                if (image != null)
+                {
+                    DestroyObject(image);
+                }
+            }
         }
 
         /// <summary>
@@ -44,7 +55,8 @@ namespace Sollevia.Renderer
             string subpath = "";
             for (int j = count; j < names.Length; j++)
             {
-                if (!names[j].Equals("")) subpath += names[j] + '/';
+                // A trailing slash is kept only where the input had one, so a file stays a file.
+                if (!names[j].Equals("")) subpath += names[j] + (j < names.Length - 1 ? "/" : "");
             }
 
             return subpath;
