@@ -252,10 +252,12 @@ public class CameraMove : MonoBehaviour
                     wallFB = null;
 
                     // currDir is still the previously hidden front or back wall, which is the one
-                    // to restore.
-                    SetWallShowOrHide(currDir, isState: true, callback: () =>
+                    // to restore; it is kept for the callback, as the camera may hide another
+                    // wall before the fade ends.
+                    ObjectDirection shownDir = currDir;
+                    SetWallShowOrHide(shownDir, isState: true, callback: () =>
                        {
-                           SetWallPropState(currDir, isState: true);
+                           SetWallPropState(shownDir, isState: true);
                        });
                 }
                 else
@@ -402,9 +404,10 @@ public class CameraMove : MonoBehaviour
                     wallFB.SetActive(true);
                     wallFB = null;
 
-                    SetWallShowOrHide(currDir, isState: true, callback: () =>
+                    ObjectDirection shownDir = currDir;
+                    SetWallShowOrHide(shownDir, isState: true, callback: () =>
                     {
-                        SetWallPropState(currDir, isState: true);
+                        SetWallPropState(shownDir, isState: true);
                     });
                 }
                 else

@@ -51,25 +51,26 @@ public class MeshGridHandler : SingletonMonoBehaviour<MeshGridHandler>
         InitSceneGrid(Ground, Ground.transform, ObjectDirection.Ground, 
             (lists) => {
                 AddGridObject(lists, ObjectDirection.Ground);
-                // first and last are captured and reassigned inside the wall callbacks, so the
-                // back and right raycasts start from the forward and left wall's last cell, not
-                // the floor's last cell.
                 first = lists[0].gameObject;
                 last = lists[lists.Count - 1].gameObject;
                 BoundaryBottom = new Vector4(first.transform.position.x, first.transform.position.z, last.transform.position.x, last.transform.position.z);
+                // The wall callbacks reassign first and last, so the floor corners are kept for the
+                // raycasts.
+                Transform floorFirst = first.transform;
+                Transform floorLast = last.transform;
                 if (first != null)
                 {
                     // InitSceneGrid returns early when the raycast hits no wall, so a missing wall
                     // gives no grid and leaves its Boundary at zero.
-                    var forward = RaycastBackObject(first.transform, Vector3.forward);
-                    InitSceneGrid(forward, forward.transform, ObjectDirection.Forward, (g) => {
+                    var forward = RaycastBackObject(floorFirst, Vector3.forward);
+                    InitSceneGrid(forward, forward?.transform, ObjectDirection.Forward, (g) => {
                         AddGridObject(g, ObjectDirection.Forward);
                         first = g[0].gameObject;
                         last = g[g.Count - 1].gameObject;
                         BoundaryF = new Vector4(first.transform.position.x, first.transform.position.y, last.transform.position.x, last.transform.position.y);
                     });
-                    var left = RaycastBackObject(first.transform, Vector3.left);
-                    InitSceneGrid(left, left.transform, ObjectDirection.Left, (g) => {
+                    var left = RaycastBackObject(floorFirst, Vector3.left);
+                    InitSceneGrid(left, left?.transform, ObjectDirection.Left, (g) => {
                         AddGridObject(g, ObjectDirection.Left);
                         first = g[0].gameObject;
                         last = g[g.Count - 1].gameObject;
@@ -79,15 +80,15 @@ public class MeshGridHandler : SingletonMonoBehaviour<MeshGridHandler>
 
                 if (last != null)
                 {
-                    var back = RaycastBackObject(last.transform, Vector3.back);
-                    InitSceneGrid(back, back.transform, ObjectDirection.Back, (g) => {
+                    var back = RaycastBackObject(floorLast, Vector3.back);
+                    InitSceneGrid(back, back?.transform, ObjectDirection.Back, (g) => {
                         AddGridObject(g, ObjectDirection.Back);
                         first = g[0].gameObject;
                         last = g[g.Count - 1].gameObject;
                         BoundaryB = new Vector4(first.transform.position.x, first.transform.position.y, last.transform.position.x, last.transform.position.y);
                     });
-                    var right = RaycastBackObject(last.transform, Vector3.right);
-                    InitSceneGrid(right, right.transform, ObjectDirection.Right, (g) => {
+                    var right = RaycastBackObject(floorLast, Vector3.right);
+                    InitSceneGrid(right, right?.transform, ObjectDirection.Right, (g) => {
                         AddGridObject(g, ObjectDirection.Right);
                         first = g[0].gameObject;
                         last = g[g.Count - 1].gameObject;
@@ -181,21 +182,20 @@ public class MeshGridHandler : SingletonMonoBehaviour<MeshGridHandler>
                 {
                     case ObjectDirection.Ground:
                         euler = Vector3.zero;
-                        // wC / 2 is integer division, so the tiling drops the half cell on odd
-                        // counts: 5 columns tile 2 times, not 2.5.
-                        size = new Vector2(wC / 2, hC / 2);
+                        // One texture tile covers 2 x 2 cells, so 5 columns tile 2.5 times.
+                        size = new Vector2(wC / 2f, hC / 2f);
                         break;
                     case ObjectDirection.Left:
                     case ObjectDirection.Right:
                         euler = new Vector3(0, 0, 90);
                         // Side walls are rotated 90 degrees about Z, so rows and columns swap in
                         // the texture scale.
-                        size = new Vector2(hC / 2, wC / 2);
+                        size = new Vector2(hC / 2f, wC / 2f);
                         break;
                     case ObjectDirection.Forward:
                     case ObjectDirection.Back:
                         euler = new Vector3(90, 0, 0);
-                        size = new Vector2(wC / 2, hC / 2);
+                        size = new Vector2(wC / 2f, hC / 2f);
                         break;
                 }
                 for (int i = 0; i < list.Count; i++) {
@@ -411,7 +411,8 @@ public class MeshGridHandler : SingletonMonoBehaviour<MeshGridHandler>
                     _destroyTop = List[i];
                 }
             }
-            if (List[i].IsTop)
+            // Only the top panel on the removed item leaves the tracking list.
+            if (List[i] == _destroyTop)
             {
                 PanelGridDatas.Remove(List[i]);
             }
@@ -612,22 +613,22 @@ public class MeshGridHandler : SingletonMonoBehaviour<MeshGridHandler>
                 {
                     case 0:
                         offset = new Vector4(pointOffset.z, pointOffset.w, pointOffset.y, pointOffset.x);
-                        boundary = new Vector4(BoundaryB.y, BoundaryB.w, BoundaryB.x, BoundaryB.y);
+                        boundary = new Vector4(BoundaryB.y, BoundaryB.w, BoundaryB.x, BoundaryB.z);
                         (y, x) = SetBoundaryType1(sizeF, sizeL, result, boundary, offset);
                         break;
                     case 90:
-                        offset = new Vector4(pointOffset.y, pointOffset.x, pointOffset.w, pointOffset.z);
-                        boundary = new Vector4(BoundaryF.w, BoundaryF.y, BoundaryF.x, BoundaryF.y);
+                        offset = new Vector4(pointOffset.y, pointOffset.x, pointOffset.z, pointOffset.w);
+                        boundary = new Vector4(BoundaryB.w, BoundaryB.y, BoundaryB.x, BoundaryB.z);
                         (y, x) = SetBoundaryType4(sizeF, sizeL, result, boundary, offset);
                         break;
                     case 180:
-                        offset = new Vector4(pointOffset.w, pointOffset.z, pointOffset.y, pointOffset.x);
-                        boundary = new Vector4(BoundaryF.w, BoundaryF.y, BoundaryF.y, BoundaryF.x);
+                        offset = new Vector4(pointOffset.z, pointOffset.w, pointOffset.y, pointOffset.x);
+                        boundary = new Vector4(BoundaryB.w, BoundaryB.y, BoundaryB.z, BoundaryB.x);
                         (y, x) = SetBoundaryType3(sizeF, sizeL, result, boundary, offset);
                         break;
                     case 270:
-                        offset = new Vector4(pointOffset.y, pointOffset.x, pointOffset.w, pointOffset.z);
-                        boundary = new Vector4(BoundaryF.y, BoundaryF.w, BoundaryF.y, BoundaryF.x);
+                        offset = new Vector4(pointOffset.y, pointOffset.x, pointOffset.z, pointOffset.w);
+                        boundary = new Vector4(BoundaryB.y, BoundaryB.w, BoundaryB.z, BoundaryB.x);
                         (y, x) = SetBoundaryType2(sizeF, sizeL, result, boundary, offset);
                         break;
                 }
@@ -640,7 +641,7 @@ public class MeshGridHandler : SingletonMonoBehaviour<MeshGridHandler>
                 {
                     case 0:
                         offset = new Vector4(pointOffset.z, pointOffset.w, pointOffset.y, pointOffset.x);
-                        boundary = new Vector4(BoundaryL.w, BoundaryL.y, BoundaryL.w, BoundaryL.z);
+                        boundary = new Vector4(BoundaryL.w, BoundaryL.y, BoundaryL.x, BoundaryL.z);
                         (y, z)= SetBoundaryType2(sizeF, sizeL, result, boundary, offset);
                         break;
                     case 90:
@@ -668,7 +669,7 @@ public class MeshGridHandler : SingletonMonoBehaviour<MeshGridHandler>
                 {
                     case 0:
                         offset = new Vector4(pointOffset.z, pointOffset.w, pointOffset.y, pointOffset.x);
-                        boundary = new Vector4(BoundaryR.x, BoundaryR.y, BoundaryR.z, BoundaryR.w);
+                        boundary = new Vector4(BoundaryR.w, BoundaryR.y, BoundaryR.z, BoundaryR.x);
                         (y, z) = SetBoundaryType1(sizeF, sizeL, result, boundary, offset);
                         break;
                     case 90:

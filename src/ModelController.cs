@@ -507,7 +507,7 @@ public class ModelController : MonoBehaviour
                         // Row-major index into the wall grid: the skipped rows plus half the door
                         // height in rows, plus the middle column. For example, with a 10 x 6 panel
                         // and hCount 2, the index is (6-2)*10 + 1*10 + 5 = 55.
-                        _index = (panelData.hightCount - hCount) * panelData.widthCount + (hCount + 1) / 2 * panelData.widthCount + panelData.widthCount / 2;
+                        _index = (panelData.hightCount - hCount) * panelData.widthCount + hCount / 2 * panelData.widthCount + panelData.widthCount / 2;
                         break;
                     case ObjectDirection.Left:
                     case ObjectDirection.Right:
@@ -524,7 +524,7 @@ public class ModelController : MonoBehaviour
         {
             // The middle cell of the footprint is taken as the probe; an even count takes the
             // lower of the two middle cells, for example index 3 of 8.
-            _center = GridGroup.Count / 2 - 1;
+            _center = (GridGroup.Count - 1) / 2;
         }
 
         // The box is dropped one grid thickness so it reaches the room grid beneath the raised

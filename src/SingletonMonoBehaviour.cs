@@ -32,8 +32,13 @@ public class SingletonMonoBehaviour<T> : MonoBehaviour where T : SingletonMonoBe
                     DontDestroyOnLoad(go);
                 }
 
-                // 클래스명을 기준으로 게임오브젝트를 찾고, 컴포넌트를 추가시킵니다.
-                _classInstance = go.AddComponent<T>();
+                // A found scene object may hold the component before its Awake has run; the
+                // component is added only when the object has none.
+                _classInstance = go.GetComponent<T>();
+                if (_classInstance == null)
+                {
+                    _classInstance = go.AddComponent<T>();
+                }
                 _classInstance.enabled = true;
             }
 

@@ -121,6 +121,7 @@ public class UIPanelCtrl : MonoBehaviour
             else
             {
                 ctrl.ResetData();
+                groundGridItem = null;
                 RefreshPropHandlePos();
             }
         }
@@ -415,6 +416,8 @@ public class UIPanelCtrl : MonoBehaviour
         }
 
         ctrl = c;
+        // The last drag cell belonged to the previous selection.
+        groundGridItem = null;
         SingletonMonoBehaviour<MeshGridHandler>.instance.SetModelCtrl = ctrl;
         SingletonMonoBehaviour<MeshGridHandler>.instance.ChangeGroundGridRender();
 

@@ -378,7 +378,8 @@ public class UIResView : MonoBehaviour
             if (currBtn != null)
             {
                 currBtn.UnOnSelect();
-                btnList[0].OnSelect();
+                currBtn = btnList[0];
+                currBtn.OnSelect();
             }
 
             // The panel slides in only on the first selection, until the menu is closed again.
@@ -561,9 +562,10 @@ public class UIResView : MonoBehaviour
             resItemList[i].gameObject.SetActive(false);
         }
 
-        // curChildItem must already be set here. 1000 and 1001 are the child type codes that also
-        // get the default entry.
-        if (curChildItem.Type == 1000 || curChildItem.Type == 1001)
+        // Before a sub-category is chosen, -1 matches no item, so the list stays empty. 1000 and
+        // 1001 are the child type codes that also get the default entry.
+        int childType = curChildItem != null ? curChildItem.Type : -1;
+        if (childType == 1000 || childType == 1001)
         {
             resItemList[0].gameObject.SetActive(true);
         }
@@ -579,7 +581,7 @@ public class UIResView : MonoBehaviour
             case ScreenEnum.All:
                 for (i = 0; i < resItemList.Count; i++)
                 {
-                    if (resItemList[i].Type == (ResDataEnum)(curChildItem.Type))
+                    if (resItemList[i].Type == (ResDataEnum)childType)
                     {
                         if (resItemList[i].Type == ResDataEnum.Floor || resItemList[i].Type == ResDataEnum.Wall)
                         {
@@ -600,7 +602,7 @@ public class UIResView : MonoBehaviour
             case ScreenEnum.OnUse:
                 for (i = 0; i < resItemList.Count; i++)
                 {
-                    if (resItemList[i].Type == (ResDataEnum)(curChildItem.Type))
+                    if (resItemList[i].Type == (ResDataEnum)childType)
                     {
                         if (resItemList[i].isUse == true)
                         {
@@ -613,7 +615,7 @@ public class UIResView : MonoBehaviour
             case ScreenEnum.UnUse:
                 for (i = 0; i < resItemList.Count; i++)
                 {
-                    if (resItemList[i].Type == (ResDataEnum)(curChildItem.Type))
+                    if (resItemList[i].Type == (ResDataEnum)childType)
                     {
                         // Unused items with no remaining count are left out.
                         if (resItemList[i].isUse == false && resItemList[i].UseCount != 0 )
@@ -657,8 +659,9 @@ public class UIResView : MonoBehaviour
         {
             tempResItem.AddCount();
 
-            // The template is revealed only if its category is the one currently listed.
-            if ((int)tempResItem.Type == curChildItem.Type)
+            // The template is revealed only if its category is the one currently listed; none
+            // is listed once the menu is closed.
+            if (curChildItem != null && (int)tempResItem.Type == curChildItem.Type)
             {
                 tempResItem.gameObject.SetActive(true);
             }

@@ -71,6 +71,16 @@ public class EditModeTests
     }
 
     [Fact]
+    public void R14_ADoorOneCellHighTakesTheBottomRowSlot()
+    {
+        var s = Room.Start();
+        s.SetSide(ResDataEnum.Door, new Vector3(0.8f, 0.2f, 0.01f));
+        string log = Room.Logged(() => s.Place("装潢", "房门"));
+        Assert.DoesNotContain("Exception", log);
+        Assert.Equal(0.1f, s.Panel.ctrl.transform.position.y, 3);
+    }
+
+    [Fact]
     public void R15_StoreAwayClearsTheRoom()
     {
         var s = Room.Start();
@@ -126,6 +136,11 @@ public class CameraTests
         s.Orbit(-180, frames: 60);
         Assert.True(s.Walls[ObjectDirection.Forward].activeSelf);
         Assert.True(picture.gameObject.activeSelf);
+
+        // Past the middle band before the back wall has faded in: the picture's wall fades.
+        s.Orbit(125, frames: 5);
+        Assert.False(s.Walls[ObjectDirection.Forward].activeSelf);
+        Assert.False(picture.gameObject.activeSelf);
     }
 
     [Fact]

@@ -48,6 +48,11 @@ public class PropTests
         var wall = MeshGridHandler.instance.PanelGridDatas.Find(d => d.Dir == ObjectDirection.Forward);
         Assert.True(wall.Renderer.gameObject.activeSelf);
         Assert.Empty(picture.ProhibitGridLists);
+
+        // An odd footprint (1 x 3) snaps by its middle cell, so it stays on the middle row.
+        s.Click(s.Handle.SureBtn);
+        s.SetSide(ResDataEnum.Window, new Vector3(0.2f, 0.6f, 0.01f));
+        Assert.Equal(1.5f, s.Place("装潢", "窗户").transform.position.y, 3);
     }
 }
 
@@ -68,6 +73,41 @@ public class PropEditTests
         Assert.True(Floor(0.5f, 1.7f) == sofa.transform.position, sofa.transform.position.ToString());
         Assert.Equal(1.9f, sofa.FirstGrid.position.z, 3);
         Assert.Empty(sofa.ProhibitGridLists);
+    }
+
+    /// <summary>Points a cell apart from one point to another, one axis after the other.</summary>
+    static Vector3[] Steps(Vector3 from, Vector3 to)
+    {
+        var path = new System.Collections.Generic.List<Vector3>();
+        for (int axis = 0; axis < 3; axis++)
+            while (Mathf.Abs(to[axis] - from[axis]) > 0.1f)
+            {
+                from[axis] += System.Math.Sign(to[axis] - from[axis]) * 0.2f;
+                path.Add(from);
+            }
+        return path.ToArray();
+    }
+
+    [Theory]
+    [InlineData(180, "家具", "画框", 0)]
+    [InlineData(180, "装潢", "窗户", 1)]
+    [InlineData(180, "家具", "画框", 2)]
+    [InlineData(-90, "装潢", "窗户", 0)]
+    [InlineData(90, "装潢", "窗户", 0)]
+    public void R6_WallPropsReachEveryEdgeOfTheirWallAndStopThere(float orbit, string category, string child, int turns)
+    {
+        var s = Room.Start();
+        s.Orbit(orbit);
+        var prop = s.Place(category, child);
+        for (int i = 0; i < turns; i++) s.Click(s.Handle.RotaBtn);
+        var wall = MeshGridHandler.instance.PanelGridDatas.Find(d => d.Dir == prop.ModelDirType);
+        // The wall's first and last cells are opposite corners.
+        foreach (var corner in new[] { wall.GridItems[0], wall.GridItems[wall.GridItems.Count - 1] }.Select(g => g.transform.position))
+        {
+            s.Drag(Steps(prop.transform.position, corner));
+            Assert.Contains(prop.GridGroup, g => Vector3.Distance(g.transform.position, corner) < 0.1f);
+            Assert.Empty(prop.ProhibitGridLists);
+        }
     }
 
     [Fact]
@@ -194,6 +234,20 @@ public class PropSelectTests
     }
 
     [Fact]
+    public void R10_CancelCollectsABlockedPropAfterTheMenuClosed()
+    {
+        var s = Room.Start();
+        var sofa = s.Place("家具", "沙发");
+        s.Drag(new Vector3(0.5f, 0, 1.9f));
+        // Closing the menu confirms nothing while the prop is blocked.
+        s.Click(s.Entry("家具"));
+        Assert.Same(sofa, s.Panel.ctrl);
+        s.Click(s.Handle.CancelBtn);
+        Assert.False(sofa);
+        Assert.Equal("×5", s.Item("沙发").CountText.text);
+    }
+
+    [Fact]
     public void R11_CollectRemovesThePropAndReturnsItsCount()
     {
         var s = Room.Start();
@@ -211,6 +265,21 @@ public class PropSelectTests
         Assert.DoesNotContain(s.AllItems(), r => !r.isTemplate);
         Assert.Equal(0, s.View.btnListRect.anchoredPosition.x);
         Assert.Empty(s.Panel.modelControllers);
+    }
+
+    [Fact]
+    public void R11_CollectKeepsTheTopGridsOfOtherProps()
+    {
+        var s = Room.Start();
+        var table = s.Place("家具", "桌子");
+        s.Click(s.Handle.SureBtn);
+        var other = s.Place("家具", "桌子");
+        s.Drag(new Vector3(-0.9f, 0, -0.9f));
+        s.Click(s.Handle.SureBtn);
+        s.MouseClick(Room.Screen(table.transform.position + Vector3.up * 0.3f));
+        s.Click(s.Handle.collectBtn);
+        s.Frames(2);
+        Assert.Single(MeshGridHandler.instance.PanelGridDatas, p => p.IsTop && p.Panel == other.propCom.Top.gameObject);
     }
 
     [Fact]

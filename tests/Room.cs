@@ -53,6 +53,10 @@ static class Room
         return s.Panel.ctrl;
     }
 
+    /// <summary>Gives a wall model's footprint (its Side) another size before it is placed.</summary>
+    public static void SetSide(this RoomScene s, ResDataEnum type, Vector3 size) =>
+        s.View.ModelDataList.Find(m => m.Type == type).Model.GetComponent<ScenePropComponet>().Side.GetComponent<MeshFilter>().mesh = RoomScene.Box(size);
+
     /// <summary>A mouse-down frame at a screen point, then the button released.</summary>
     public static void MouseClick(this RoomScene s, Vector3 screen)
     {

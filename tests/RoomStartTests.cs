@@ -38,6 +38,13 @@ public class RoomStartTests
         Assert.False(s.Walls[ObjectDirection.Back].activeSelf);
         Assert.Equal(0, s.Walls[ObjectDirection.Back].GetComponent<MeshRenderer>().material.GetFloat("_DitherMask"));
         Assert.True(s.Walls[ObjectDirection.Forward].activeSelf);
+
+        // Walls that are gone (the left one) or faded out (the back one) get no grid.
+        s.Walls[ObjectDirection.Left].SetActive(false);
+        grid.PanelGridDatas.Clear();
+        grid.Init();
+        Assert.Equal(new[] { ObjectDirection.Ground, ObjectDirection.Forward, ObjectDirection.Right },
+            grid.PanelGridDatas.Select(p => p.Dir));
     }
 
     [Fact]
@@ -74,6 +81,11 @@ public class RoomStartTests
     public void R3_FilterShowsAllInUseOrUnused()
     {
         var s = Room.Start();
+        // Before a sub-category is chosen, a filter lists nothing.
+        s.Click(s.View.ScreenBtn);
+        s.Click(s.Entry("使用中"));
+        Assert.Empty(s.Items());
+
         s.Open("装潢", "地板");
         var wood = s.Item("floor_wood");
         s.Click(wood.GetComponent<Button>());

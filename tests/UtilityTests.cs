@@ -53,4 +53,28 @@ public class UtilityTests
         Assert.Equal(typeof(MeshGridHandler).FullName, first.gameObject.name);
         Assert.Same(first.gameObject, GameObject.Find(typeof(MeshGridHandler).FullName));
     }
+
+    class AsksInAwake : MonoBehaviour
+    {
+        public MeshGridHandler seen;
+        void Awake() => seen = SingletonMonoBehaviour<MeshGridHandler>.instance;
+    }
+
+    [Fact]
+    public void SingletonMonoBehaviourTakesTheSceneObjectsComponentBeforeItsAwake()
+    {
+        EngineHost.Clear();
+        var scene = new GameObject("Scene");
+        scene.SetActive(false);
+        var asker = new GameObject("Asker");
+        asker.transform.SetParent(scene.transform);
+        var seen = asker.AddComponent<AsksInAwake>();
+        var holder = new GameObject(typeof(MeshGridHandler).FullName);
+        holder.transform.SetParent(scene.transform);
+        var placed = holder.AddComponent<MeshGridHandler>();
+        scene.SetActive(true);
+        Assert.Same(placed, seen.seen);
+        Assert.Same(placed, SingletonMonoBehaviour<MeshGridHandler>.instance);
+        Assert.Single(holder.GetComponentsInChildren<MeshGridHandler>());
+    }
 }
