@@ -48,7 +48,7 @@ public class UIResView : MonoBehaviour
     private List<ResItem> resItemList = new List<ResItem>();//资源实例化对象
     private List<ScreensItem> btnList = new List<ScreensItem>();//筛选选项集合
     
-    private List<DIYModelData> resDataDic = new List<DIYModelData>();//资源数据
+    private List<DIYModelData> resDataList = new List<DIYModelData>();//资源数据
     private List<ResTypeDataItem> resTypeItemList = new List<ResTypeDataItem>(); //资源类型Item集合
 
     private bool isMove;//判断资源界面是否显示
@@ -104,11 +104,11 @@ public class UIResView : MonoBehaviour
             // Placed items are gathered into a separate list first, because removing from
             // resItemList while looping over it would skip entries. Template items stay, so
             // resItemList[0] is still the default entry afterwards.
-            List<ResItem> dataResItem=resItemList.Where(F=>F.isTemplate==false).ToList();
-            for (int i = 0; i < dataResItem.Count; i++)
+            List<ResItem> placedItems=resItemList.Where(F=>F.isTemplate==false).ToList();
+            for (int i = 0; i < placedItems.Count; i++)
             {
-                Destroy(dataResItem[i].gameObject);
-                resItemList.Remove(dataResItem[i]);
+                Destroy(placedItems[i].gameObject);
+                resItemList.Remove(placedItems[i]);
             }
 
             for (int i = 0; i < resItemList.Count; i++)
@@ -194,7 +194,7 @@ public class UIResView : MonoBehaviour
                             // no child items.
                             if ((int)type < 2000)
                             {
-                                ClearChildTypeItem(type, item);
+                                CreateChildTypeItem(type, item);
                             }
                         }
                         break;
@@ -203,7 +203,7 @@ public class UIResView : MonoBehaviour
                         {
                             if ((int)type >= 2000)
                             {
-                                ClearChildTypeItem(type, item);
+                                CreateChildTypeItem(type, item);
                             }
                         }
                         break;
@@ -216,14 +216,14 @@ public class UIResView : MonoBehaviour
         //为可购买的资源分配可用的ID
         int id = 0;
 
-        // resDataDic already holds the default entry (Id -1) and the icon entries, whose Id is
+        // resDataList already holds the default entry (Id -1) and the icon entries, whose Id is
         // their file index. Skipped .meta files leave gaps in those ids. Each model takes the
         // lowest free id above the previous one. For example, icon ids {0, 2} give three models
         // the ids 1, 3 and 4.
         for (int i = 0; i < ModelDataList.Count; i++)
         {
             //寻找可用的ID
-            while (resDataDic.Find(F => F.Id == id) != null)
+            while (resDataList.Find(F => F.Id == id) != null)
             {
                 id++;
             }
@@ -231,16 +231,16 @@ public class UIResView : MonoBehaviour
             ModelDataList[i].Id = id;
             id++;
         }
-        // Models join resDataDic only after the loop. Uniqueness among them relies on id always
+        // Models join resDataList only after the loop. Uniqueness among them relies on id always
         // increasing.
-        resDataDic.AddRange(ModelDataList);
+        resDataList.AddRange(ModelDataList);
 
         // One template item is created per data entry. resItemList is empty here, so
         // resItemList[0] is always the default entry that LoadRes adds first.
-        for (int i = 0; i < resDataDic.Count; i++)
+        for (int i = 0; i < resDataList.Count; i++)
         {
-            var resitem = ClearResItem();
-            resitem.InitEvent(resDataDic[i]);
+            var resitem = CreateResItem();
+            resitem.InitEvent(resDataList[i]);
             resitem.SetTemplateEvent();
             resitem.OnClick = temp =>
             {
@@ -308,12 +308,12 @@ public class UIResView : MonoBehaviour
                 }
 
                 //实例化资源
-                var item01 = ClearResItem();
-                item01.gameObject.SetActive(true);
+                var placedItem = CreateResItem();
+                placedItem.gameObject.SetActive(true);
                 // The placed copy gets its own id, separate from the template's id.
-                item01.InitEvent(GetmodelData(temp.ResData));
-                item01.OnShowTog();
-                item01.OnClick = childtemp=>
+                placedItem.InitEvent(GetmodelData(temp.ResData));
+                placedItem.OnShowTog();
+                placedItem.OnClick = childtemp=>
                 {
                     // A controller is matched by both type and id. The click is ignored when the
                     // camera direction check fails for that model.
@@ -329,10 +329,10 @@ public class UIResView : MonoBehaviour
                 };
 
                 //将实例化的资源添加到列表中
-                resItemList.Add(item01);
+                resItemList.Add(placedItem);
 
                 //加载新模型
-                UICtrl.LoadModel(item01.Type, item01.ResData);
+                UICtrl.LoadModel(placedItem.Type, placedItem.ResData);
 
                 //扣除相同资源的数量
                 temp.SubCount();
@@ -353,18 +353,18 @@ public class UIResView : MonoBehaviour
     /// 初始化子类模型
     /// </summary>
     /// <param name="type"></param>
-    private void ClearChildTypeItem(ResDataEnum type, ResTypeEnum parentType)
+    private void CreateChildTypeItem(ResDataEnum type, ResTypeEnum parentType)
     {
-        var go02 = Instantiate(ResChildItem);
-        go02.SetActive(false);
-        go02.transform.SetParent(ResTypeContent);
-        go02.transform.position = Vector3.zero;
-        go02.transform.localEulerAngles = Vector3.zero;
-        go02.transform.localScale = Vector3.one;
+        var go = Instantiate(ResChildItem);
+        go.SetActive(false);
+        go.transform.SetParent(ResTypeContent);
+        go.transform.position = Vector3.zero;
+        go.transform.localEulerAngles = Vector3.zero;
+        go.transform.localScale = Vector3.one;
 
-        ResTypeDataItem resTypeItem02 = new ResTypeDataItem();
-        resTypeItem02.Init(go02, ToolUtility.GetEnumDescription(type), (int)type, (int)parentType);
-        resTypeItem02.OnClick = (resitem) =>
+        ResTypeDataItem resTypeItem = new ResTypeDataItem();
+        resTypeItem.Init(go, ToolUtility.GetEnumDescription(type), (int)type, (int)parentType);
+        resTypeItem.OnClick = (resitem) =>
         {
             // Only one child category stays highlighted at a time.
             if (curChildItem != null)
@@ -401,23 +401,23 @@ public class UIResView : MonoBehaviour
             ShowTipsText(str);
         };
 
-        resTypeItemList.Add(resTypeItem02);
+        resTypeItemList.Add(resTypeItem);
     }
 
     /// <summary>
     /// 实例化资源界面上的资源Item
     /// </summary>
     /// <returns></returns>
-    private ResItem ClearResItem()
+    private ResItem CreateResItem()
     {
-        var go01 = Instantiate(Resitem);
-        go01.SetActive(false);
-        go01.transform.SetParent(ResItemContent);
-        go01.transform.position = Vector3.zero;
-        go01.transform.localEulerAngles = Vector3.zero;
-        go01.transform.localScale = Vector3.one;
+        var go = Instantiate(Resitem);
+        go.SetActive(false);
+        go.transform.SetParent(ResItemContent);
+        go.transform.position = Vector3.zero;
+        go.transform.localEulerAngles = Vector3.zero;
+        go.transform.localScale = Vector3.one;
 
-        return go01.GetComponent<ResItem>();
+        return go.GetComponent<ResItem>();
     }
 
     /// <summary>
@@ -562,10 +562,10 @@ public class UIResView : MonoBehaviour
             resItemList[i].gameObject.SetActive(false);
         }
 
-        // Before a sub-category is chosen, -1 matches no item, so the list stays empty. 1000 and
-        // 1001 are the child type codes that also get the default entry.
+        // Before a sub-category is chosen, -1 matches no item, so the list stays empty. Floor and
+        // wall are the child types that also get the default entry.
         int childType = curChildItem != null ? curChildItem.Type : -1;
-        if (childType == 1000 || childType == 1001)
+        if (childType == (int)ResDataEnum.Floor || childType == (int)ResDataEnum.Wall)
         {
             resItemList[0].gameObject.SetActive(true);
         }
@@ -712,7 +712,7 @@ public class UIResView : MonoBehaviour
         model.FileName = "默认类型";
         model.Icon = null;
 
-        resDataDic.Add(model);
+        resDataList.Add(model);
 
         if (Directory.Exists(path))
         {
@@ -747,7 +747,7 @@ public class UIResView : MonoBehaviour
                         data.Type = ResDataEnum.Wall;
                     }
 
-                    resDataDic.Add(data);
+                    resDataList.Add(data);
                 }
             }
         }
