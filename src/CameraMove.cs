@@ -23,20 +23,20 @@ public class CameraMove : MonoBehaviour
     /// <summary>
     /// Orbit radius; the scroll wheel changes it and LateUpdate clamps it to 3..5.
     /// </summary>
-    private float disance = 4.2f;
+    private float distance = 4.2f;
     private float verticalAngle = 42f;
     [HideInInspector]
     public ObjectDirection currDir;
-    private Vector3 tempPos;
+    private Vector3 backOffset;
     private float horizontalAngle;
     /// <summary>
     /// Threshold in degrees used by LimitAngle: beyond it the edited prop's wall counts as turned
     /// away from the camera.
     /// </summary>
-    private float elevation = 70f;
+    private float turnAwayAngle = 70f;
     private Vector2 AngleClamp = new Vector2(-360, 360);
     private float mouseScrollWheel;
-    private float temp1;
+    private float lastScrollWheel;
     /// <summary>
     /// Last horizontal angle that LimitAngle accepted; used as the stop point once the threshold is
     /// passed.
@@ -87,7 +87,7 @@ public class CameraMove : MonoBehaviour
     /// Wraps one turn at ±360, then clamps. Also used for zoom distance, where the wrap step has no
     /// effect inside 3..5.
     /// </summary>
-    private float AangleClamp(float value, float min, float max)
+    private float ClampAngle(float value, float min, float max)
     {
         if (value < -360)
         {
@@ -103,8 +103,8 @@ public class CameraMove : MonoBehaviour
 
     /// <summary>
     /// While a wall prop is being edited, stops the horizontal orbit once the camera gets past
-    /// elevation degrees behind that prop's facing, so the prop stays in view. Floor props (Ground)
-    /// are not limited.
+    /// turnAwayAngle degrees behind that prop's facing, so the prop stays in view. Floor props
+    /// (Ground) are not limited.
     /// </summary>
     private float LimitAngle(float angle)
     {
@@ -114,7 +114,7 @@ public class CameraMove : MonoBehaviour
             float targetAngle = GetTargetAngle(target);
             if (targetAngle > 0)
             {
-                if (targetAngle >= elevation && angle > maxAngle)
+                if (targetAngle >= turnAwayAngle && angle > maxAngle)
                 {
                     angle = maxAngle;
                     return angle;
@@ -125,7 +125,7 @@ public class CameraMove : MonoBehaviour
             }
             else
             {
-                if (Mathf.Abs(targetAngle) >= elevation && angle < maxAngle)
+                if (Mathf.Abs(targetAngle) >= turnAwayAngle && angle < maxAngle)
                 {
                     angle = maxAngle;
                     return angle;
@@ -146,12 +146,12 @@ public class CameraMove : MonoBehaviour
         Vector3 a = m_transform.position - target.position;
         Vector3 b = target.forward;
         Vector3 aProjPlane = a - Vector3.Project(a, Vector3.up);
-        float angel = Vector3.Angle(b - Vector3.Project(b, Vector3.up), aProjPlane);
+        float angle = Vector3.Angle(b - Vector3.Project(b, Vector3.up), aProjPlane);
         // A cross product of exactly 0 on Y counts as negative.
-        float aa = Vector3.Cross(b, a).y > 0 ? 1 : -1;
-        angel *= aa;
+        float sign = Vector3.Cross(b, a).y > 0 ? 1 : -1;
+        angle *= sign;
 
-        return angel;
+        return angle;
     }
 
     /// <summary>
@@ -160,12 +160,12 @@ public class CameraMove : MonoBehaviour
     /// </summary>
     private void SetCamLookWall()
     {
-        float angel = GetTargetAngle(Target);
-        if (angel > 0)
+        float angle = GetTargetAngle(Target);
+        if (angle > 0)
         {
             // In each band, a wall is hidden only when its slot is empty; otherwise only its props
             // are refreshed, so an already faded wall is not faded again.
-            if (angel >= 0 && angel < 35)
+            if (angle >= 0 && angle < 35)
             {
                 if (wallFB == null)
                 {
@@ -205,7 +205,7 @@ public class CameraMove : MonoBehaviour
                     SetWallPropState(ObjectDirection.Left, isState: true);
                 }
             }
-            if (angel >= 35 && angel < 55)
+            if (angle >= 35 && angle < 55)
             {
                 if (wallLR == null)
                 {
@@ -244,7 +244,7 @@ public class CameraMove : MonoBehaviour
                     SetWallPropState(ObjectDirection.Back, isState: false);
                 }
             }
-            if (angel >= 55 && angel < 115)
+            if (angle >= 55 && angle < 115)
             {
                 if (wallFB != null)
                 {
@@ -265,7 +265,7 @@ public class CameraMove : MonoBehaviour
                     SetWallPropState(currDir, isState: true);
                 }
             }
-            if (angel >= 115 && angel < 135)
+            if (angle >= 115 && angle < 135)
             {
                 if (wallFB == null)
                 {
@@ -305,7 +305,7 @@ public class CameraMove : MonoBehaviour
                     SetWallPropState(ObjectDirection.Left, isState: false);
                 }
             }
-            if (angel >= 135 && angel < 180)
+            if (angle >= 135 && angle < 180)
             {
                 if (wallLR != null)
                 {
@@ -325,10 +325,10 @@ public class CameraMove : MonoBehaviour
         }
         else
         {
-            float temp = Mathf.Abs(angel);
-            // The negative side tests upper-inclusive ranges (e.g. 135 < temp <= 180), while the
-            // positive side uses lower-inclusive ones, so an angle of exactly 0 falls in no band.
-            if (temp <= 180 && temp > 135)
+            float absAngle = Mathf.Abs(angle);
+            // The negative side tests upper-inclusive ranges (e.g. 135 < absAngle <= 180), while
+            // the positive side uses lower-inclusive ones, so an angle of exactly 0 falls in no band.
+            if (absAngle <= 180 && absAngle > 135)
             {
                 if (wallFB == null)
                 {
@@ -360,7 +360,7 @@ public class CameraMove : MonoBehaviour
                     });
                 }
             }
-            if (temp <= 135 && temp > 115)
+            if (absAngle <= 135 && absAngle > 115)
             {
                 if (wallLR == null)
                 {
@@ -397,7 +397,7 @@ public class CameraMove : MonoBehaviour
                     });
                 }
             }
-            if (temp <= 115 && temp > 55)
+            if (absAngle <= 115 && absAngle > 55)
             {
                 if (wallFB != null)
                 {
@@ -415,7 +415,7 @@ public class CameraMove : MonoBehaviour
                     SetWallPropState(currDir, isState: true);
                 }
             }
-            if (temp <= 55 && temp > 35)
+            if (absAngle <= 55 && absAngle > 35)
             {
                 if (wallFB == null)
                 {
@@ -454,7 +454,7 @@ public class CameraMove : MonoBehaviour
                     SetWallPropState(ObjectDirection.Right, isState: false);
                 }
             }
-            if (temp <= 35 && temp > 0)
+            if (absAngle <= 35 && absAngle > 0)
             {
                 if (wallLR != null)
                 {
@@ -571,22 +571,22 @@ public class CameraMove : MonoBehaviour
         mouseScrollWheel = Input.GetAxis("Mouse ScrollWheel");
         // One wheel unit moves the camera by 10; e.g. a 0.1 scroll gets 1 unit closer, before the
         // clamp to 3..5.
-        disance -= mouseScrollWheel * 10;
-        disance = AangleClamp(disance, 3, 5);
+        distance -= mouseScrollWheel * 10;
+        distance = ClampAngle(distance, 3, 5);
 
         Quaternion mRotation = Quaternion.Euler(verticalAngle, horizontalAngle, 0);
-        tempPos = new Vector3(0, 0, -disance);
+        backOffset = new Vector3(0, 0, -distance);
         // Camera position is Target plus the rotated backwards offset, so it always looks at
         // Target.
-        Vector3 tempPos1 = mRotation * tempPos + Target.position;
+        Vector3 cameraPos = mRotation * backOffset + Target.position;
         m_transform.rotation = mRotation;
-        m_transform.position = tempPos1;
+        m_transform.position = cameraPos;
 
         // Prop handles are refreshed only when the scroll value changes, including back to 0.
-        if (mouseScrollWheel != temp1)
+        if (mouseScrollWheel != lastScrollWheel)
         {
             m_UIPanelCtrl.RefreshPropHandlePos();
-            temp1 = mouseScrollWheel;
+            lastScrollWheel = mouseScrollWheel;
         }
     }
 
@@ -604,8 +604,8 @@ public class CameraMove : MonoBehaviour
             verticalAngle -= Input.GetAxis("Mouse Y") * MouseSensitivity;
             horizontalAngle += Input.GetAxis("Mouse X") * MouseSensitivity;
 
-            verticalAngle = AangleClamp(verticalAngle, MaxminAngle.x, MaxminAngle.y);
-            horizontalAngle = AangleClamp(horizontalAngle, AngleClamp.x, AngleClamp.y);
+            verticalAngle = ClampAngle(verticalAngle, MaxminAngle.x, MaxminAngle.y);
+            horizontalAngle = ClampAngle(horizontalAngle, AngleClamp.x, AngleClamp.y);
             // LimitAngle runs after the ±360 clamp so that its stop point is an already clamped
             // angle.
             horizontalAngle = LimitAngle(horizontalAngle);
