@@ -240,54 +240,54 @@ public class MeshGridHandler : SingletonMonoBehaviour<MeshGridHandler>
         List<Vector3> list = new List<Vector3>();
         float startX = valueX;
         float startZ = valueZ;
-        int count = 0;
-        int count1 = 0;
-        double xx = 0;
-        double zz = 0;
+        int columnCount = 0;
+        int rowCount = 0;
+        double columnRemainder = 0;
+        double rowRemainder = 0;
         switch (dir)
         {
             case ObjectDirection.Ground:
                 // decimal arithmetic keeps the remainder exact, so a side that is a whole multiple
                 // of GridSize (for example 4.0 / 0.2) gives remainder 0 and no extra column; float
                 // remainders of such sizes can come out slightly above zero.
-                xx = (double)((decimal)valueX % (decimal)GridSize);
-                count = (int)((decimal)valueX / (decimal)GridSize);
+                columnRemainder = (double)((decimal)valueX % (decimal)GridSize);
+                columnCount = (int)((decimal)valueX / (decimal)GridSize);
 
-                zz = (double)((decimal)valueZ % (decimal)GridSize);
-                count1 = (int)((decimal)valueZ / (decimal)GridSize);
+                rowRemainder = (double)((decimal)valueZ % (decimal)GridSize);
+                rowCount = (int)((decimal)valueZ / (decimal)GridSize);
                 break;
             case ObjectDirection.Left:
             case ObjectDirection.Right:
-                xx = (double)((decimal)valueY % (decimal)GridSize);
-                count = (int)((decimal)valueY / (decimal)GridSize);
+                columnRemainder = (double)((decimal)valueY % (decimal)GridSize);
+                columnCount = (int)((decimal)valueY / (decimal)GridSize);
 
-                zz = (double)((decimal)valueZ % (decimal)GridSize);
-                count1 = (int)((decimal)valueZ / (decimal)GridSize);
+                rowRemainder = (double)((decimal)valueZ % (decimal)GridSize);
+                rowCount = (int)((decimal)valueZ / (decimal)GridSize);
                 break;
             case ObjectDirection.Forward:
             case ObjectDirection.Back:
-                xx = (double)((decimal)valueX % (decimal)GridSize);
-                count = (int)((decimal)valueX / (decimal)GridSize);
+                columnRemainder = (double)((decimal)valueX % (decimal)GridSize);
+                columnCount = (int)((decimal)valueX / (decimal)GridSize);
 
-                zz = (double)((decimal)valueY % (decimal)GridSize);
-                count1 = (int)((decimal)valueY / (decimal)GridSize);
+                rowRemainder = (double)((decimal)valueY % (decimal)GridSize);
+                rowCount = (int)((decimal)valueY / (decimal)GridSize);
                 break;
         }
         // A partial cell still gets a full grid cell, so the count rounds up: a side of 4.1 with
         // GridSize 0.2 gives 20 full cells plus one, so 21.
-        if (xx > 0)
-            count++;
-        if (zz > 0)
-            count1++;
+        if (columnRemainder > 0)
+            columnCount++;
+        if (rowRemainder > 0)
+            rowCount++;
 
         // Rows run from the top (+j) down and columns from left to right, centred on the panel
-        // position; with count1 = 3 the offsets are 1, 0, -1 cells. The first point in the list is
-        // therefore the top-left corner and the last point is the bottom-right corner, which Init
-        // relies on.
-        for (float j = (count1 - 1f) / 2f; j >= -(count1 - 1f) / 2f; j--)
+        // position; with rowCount = 3 the offsets are 1, 0, -1 cells. The first point in the list
+        // is therefore the top-left corner and the last point is the bottom-right corner, which
+        // Init relies on.
+        for (float j = (rowCount - 1f) / 2f; j >= -(rowCount - 1f) / 2f; j--)
         {
             startZ = trans.position.z + j * GridSize;
-            for (float i = -(count - 1f) / 2f; i <= (count - 1f) / 2f; i++)
+            for (float i = -(columnCount - 1f) / 2f; i <= (columnCount - 1f) / 2f; i++)
             {
                 startX = trans.position.x + i * GridSize;
                 switch (dir)
@@ -312,7 +312,7 @@ public class MeshGridHandler : SingletonMonoBehaviour<MeshGridHandler>
                 }
             }
         }
-        callback?.Invoke(list, count, count1);
+        callback?.Invoke(list, columnCount, rowCount);
     }
 
     //显示地面网格
@@ -399,22 +399,22 @@ public class MeshGridHandler : SingletonMonoBehaviour<MeshGridHandler>
     public void RemoveTopGrids(ModelController item)
     {
         _destroyTop = null;
-        var List = PanelGridDatas.Where(Q => Q.Dir == item.ModelDirType && Q.IsTop).ToList();
-        for (int i = 0; i < List.Count; i++)
+        var topPanels = PanelGridDatas.Where(Q => Q.Dir == item.ModelDirType && Q.IsTop).ToList();
+        for (int i = 0; i < topPanels.Count; i++)
         {
-            for (int j = 0; j < List[i].GridItems.Count; j++)
+            for (int j = 0; j < topPanels[i].GridItems.Count; j++)
             {
-                var itemData = List[i].GridItems[j];
+                var itemData = topPanels[i].GridItems[j];
                 if (itemData.ModelCtrl != null && itemData.ModelCtrl.ResData.Id == item.ResData.Id)
                 {
                     GameObject.Destroy(itemData.gameObject);
-                    _destroyTop = List[i];
+                    _destroyTop = topPanels[i];
                 }
             }
             // Only the top panel on the removed item leaves the tracking list.
-            if (List[i] == _destroyTop)
+            if (topPanels[i] == _destroyTop)
             {
-                PanelGridDatas.Remove(List[i]);
+                PanelGridDatas.Remove(topPanels[i]);
             }
         }
         if (_destroyTop != null)

@@ -287,7 +287,7 @@ public class ModelController : MonoBehaviour
         switch (ModelDirType)
         {
             case ObjectDirection.Ground:
-                forwark = new Vector3(0, 0, _offset);
+                forward = new Vector3(0, 0, _offset);
                 left = new Vector3(-_offset, 0, 0);
                 middle = new Vector3(-_offset, 0, _offset);
                 break;
@@ -296,7 +296,7 @@ public class ModelController : MonoBehaviour
             case ObjectDirection.Back:
             case ObjectDirection.Left:
             case ObjectDirection.Right:
-                forwark = new Vector3(0, _offset, 0);
+                forward = new Vector3(0, _offset, 0);
                 left = new Vector3(_offset, 0, 0);
                 middle = new Vector3(_offset, _offset, 0);
                 break;
@@ -306,7 +306,7 @@ public class ModelController : MonoBehaviour
     }
 
 
-    private Vector3 forwark = Vector3.zero;
+    private Vector3 forward = Vector3.zero;
     private Vector3 left = Vector3.zero;
     private Vector3 middle = Vector3.zero;
 
@@ -335,7 +335,7 @@ public class ModelController : MonoBehaviour
             {
                 if (hCount % 2 == 0)
                 {
-                    OffsetTrans.localPosition = forwark;
+                    OffsetTrans.localPosition = forward;
                 }
             }
         }
@@ -356,7 +356,7 @@ public class ModelController : MonoBehaviour
                 }
                 else
                 {
-                    OffsetTrans.localPosition = forwark;
+                    OffsetTrans.localPosition = forward;
                 }
             }
             else
@@ -567,7 +567,7 @@ public class ModelController : MonoBehaviour
             return 10;
         }
 
-        return Vector3.Distance(Pj(target), Pj(this.transform));
+        return Vector3.Distance(ProjectToPlane(target), ProjectToPlane(this.transform));
     }
 
     /// <summary>
@@ -575,7 +575,7 @@ public class ModelController : MonoBehaviour
     /// </summary>
     /// <param name="target"></param>
     /// <returns></returns>
-    private Vector3 Pj(Transform target)
+    private Vector3 ProjectToPlane(Transform target)
     {
         // The point is projected in MeshGridHandler's local space by removing its component along
         // the plane normal (up for floor, forward for front or back walls, left for side walls).
@@ -813,10 +813,10 @@ public class ModelController : MonoBehaviour
             Collider[] cols = Physics.OverlapBox(boxPos, boxSize / 2, propCom.Side.rotation, LayerMask.GetMask("Grid"));
             for(int i = 0; i < cols.Length; i++)
             {
-                GroundGridItem grids = cols[i].GetComponent<GroundGridItem>();
-                if(grids != null && grids.GroundDirType != ObjectDirection.Ground)
+                GroundGridItem gridItem = cols[i].GetComponent<GroundGridItem>();
+                if(gridItem != null && gridItem.GroundDirType != ObjectDirection.Ground)
                 {
-                    unCheckWallGrids.Add(grids);
+                    unCheckWallGrids.Add(gridItem);
 
                     // Wall cells behind the door are hidden so nothing else can be placed where
                     // the door opens.
