@@ -82,10 +82,7 @@ public class GridController : MonoBehaviour
             {
                 for (int i = 0; i < propCheck.Length; i++)
                 {
-                    var temp1 = propCheck[i].transform;
-                    var temp2 = propCheck[i].transform.root;
-
-                    GetRootController(temp2, temp1, (ModelController ctrl) =>
+                    GetRootController(propCheck[i].transform.root, propCheck[i].transform, (ModelController ctrl) =>
                     {
                         // Colliders belonging to a prop with the same ResData Id are ignored; the
                         // result follows the last matching collider, since each one overwrites the
@@ -122,10 +119,7 @@ public class GridController : MonoBehaviour
             {
                 for (int i = 0; i < propCheck.Length; i++)
                 {
-                    var temp1 = propCheck[i].transform;
-                    var temp2 = propCheck[i].transform.root;
-
-                    GetRootController(temp2, temp1, (ModelController ctrl) =>
+                    GetRootController(propCheck[i].transform.root, propCheck[i].transform, (ModelController ctrl) =>
                     {
                         if (ctrl != null && m_modelCtrl.ResData.Id != ctrl.ResData.Id)
                         {
@@ -243,8 +237,7 @@ public class GridController : MonoBehaviour
     /// </summary>
     void GetRootController(Transform root, Transform other, Action<ModelController> callback)
     {
-        ModelController ctrl = null;
-        ctrl = other.GetComponent<ModelController>();
+        ModelController ctrl = other.GetComponent<ModelController>();
         if (ctrl == null)
         {
             if (other == root)

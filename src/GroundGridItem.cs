@@ -34,8 +34,7 @@ public class GroundGridItem : MonoBehaviour
     /// </summary>
     void GetRootController(Transform root, Transform other, Action<ModelController> callback)
     {
-        ModelController ctrl = null;
-        ctrl = other.GetComponent<ModelController>();
+        ModelController ctrl = other.GetComponent<ModelController>();
         if (ctrl == null)
         {
             if (other == root)

@@ -171,7 +171,7 @@ public class MeshGridHandler : SingletonMonoBehaviour<MeshGridHandler>
                 data.hightCount = hC;
                 Vector2 size = default;
                 Vector3 euler = default;
-                MeshRenderer renderer = new MeshRenderer();
+                MeshRenderer renderer;
                 if (isTop)
                 {
                     // Snaps the top panel to whole cells; with wC = 3, hC = 2 and GridSize 0.2 the

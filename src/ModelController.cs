@@ -541,7 +541,7 @@ public class ModelController : MonoBehaviour
         {
             // Candidate cells are ranked by distance in the placement plane only, so the depth
             // difference between the footprint and the room grid does not bias the choice.
-            grids.Sort((x, y) => GetDistance(x.transform).CompareTo(GetDistance(y.transform)));
+            grids.Sort((x, y) => GetDistance(x).CompareTo(GetDistance(y)));
 
             GroundGridItem item = grids[0].GetComponent<GroundGridItem>();
             if (item != null)
@@ -655,7 +655,7 @@ public class ModelController : MonoBehaviour
             case ObjectDirection.Back:
             case ObjectDirection.Left:
             case ObjectDirection.Right:
-                CurTransform.transform.eulerAngles = new Vector3(CurTransform.transform.eulerAngles.x, CurTransform.transform.eulerAngles.y, CurTransform.transform.eulerAngles.z + 90);
+                CurTransform.eulerAngles = new Vector3(CurTransform.eulerAngles.x, CurTransform.eulerAngles.y, CurTransform.eulerAngles.z + 90);
                 break;
         }
     }

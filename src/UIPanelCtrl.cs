@@ -340,8 +340,8 @@ public class UIPanelCtrl : MonoBehaviour
         if (ctrl != null)
         {
             // Projects the model's position to the screen so the edit handles follow it.
-            Vector3 transfrom = Camera.main.WorldToScreenPoint(ctrl.CurTransform.position);
-            PropEditHandle.RefreshGroupPos(transfrom, ctrl);
+            Vector3 screenPos = Camera.main.WorldToScreenPoint(ctrl.CurTransform.position);
+            PropEditHandle.RefreshGroupPos(screenPos, ctrl);
         }
     }
    
@@ -428,7 +428,7 @@ public class UIPanelCtrl : MonoBehaviour
         }
 
         ChangeCtrlState(true);
-        ShowNameText.text = ctrl.name.ToString();
+        ShowNameText.text = ctrl.name;
         if (PropEditHandle != null)
         {
             PropEditHandle.ChangeGroupState(true);
@@ -521,8 +521,7 @@ public class UIPanelCtrl : MonoBehaviour
     /// </summary>
     void GetRootController(Transform root, Transform other, Action<ModelController> callback)
     {
-        ModelController controller = null;
-        controller = other.GetComponent<ModelController>();
+        ModelController controller = other.GetComponent<ModelController>();
         if (controller == null)
         {
             if (other == root)
