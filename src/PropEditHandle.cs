@@ -58,7 +58,7 @@ public class PropEditHandle : MonoBehaviour,IPointerDownHandler,IDragHandler
         if (state)
         {
             // The bar grows from zero to 400 x 400 over 0.3 seconds each time it is shown.
-            DOTween.To(() => Vector2.zero, x => BtnGroup.sizeDelta = x, Vector2.one * 400, 0.3f);
+            DOTween.To(() => Vector2.zero, x => BtnGroup.sizeDelta = x, Vector2.one * 400, m_Time);
         }
     }
 

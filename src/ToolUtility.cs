@@ -15,8 +15,8 @@ public static class ToolUtility
     {
         // value must be a named member of its enum. An undefined or combined value has no field,
         // and the lookup fails.
-        var fileInfo = value.GetType().GetField(value.ToString());
-        var attribute = fileInfo.GetCustomAttributes(typeof(DescriptionAttribute), false) as DescriptionAttribute[];
+        var fieldInfo = value.GetType().GetField(value.ToString());
+        var attribute = fieldInfo.GetCustomAttributes(typeof(DescriptionAttribute), false) as DescriptionAttribute[];
 
         if (attribute.Length > 0)
         {
