@@ -6,7 +6,7 @@ using Xunit;
 public class EditModeTests
 {
     [Fact]
-    public void R13_FootprintEditExemptsClickedCells()
+    public void FootprintEditExemptsClickedCells()
     {
         var s = Room.Start();
         var table = s.Place("家具", "桌子");
@@ -39,7 +39,7 @@ public class EditModeTests
     }
 
     [Fact]
-    public void R14_DoorTakesItsSlotHidesCellsAndIsRefusedBehindAProp()
+    public void DoorTakesItsSlotHidesCellsAndIsRefusedBehindAProp()
     {
         var s = Room.Start();
         var picture = s.Place("家具", "画框");
@@ -71,7 +71,7 @@ public class EditModeTests
     }
 
     [Fact]
-    public void R14_ADoorOneCellHighTakesTheBottomRowSlot()
+    public void ADoorOneCellHighTakesTheBottomRowSlot()
     {
         var s = Room.Start();
         s.SetSide(ResDataEnum.Door, new Vector3(0.8f, 0.2f, 0.01f));
@@ -81,7 +81,7 @@ public class EditModeTests
     }
 
     [Fact]
-    public void R15_StoreAwayClearsTheRoom()
+    public void StoreAwayClearsTheRoom()
     {
         var s = Room.Start();
         s.Open("装潢", "地板");
@@ -110,7 +110,7 @@ public class CameraTests
     static float Distance(RoomScene s) => Vector3.Distance(s.CameraObject.transform.position, s.CameraMove.Target.position);
 
     [Fact]
-    public void R16_OrbitFadesWallsByAngleBand()
+    public void OrbitFadesWallsByAngleBand()
     {
         var s = Room.Start();
         s.Orbit(45);
@@ -125,7 +125,7 @@ public class CameraTests
     }
 
     [Fact]
-    public void R16_WallPropsFadeWithTheirWall()
+    public void WallPropsFadeWithTheirWall()
     {
         var s = Room.Start();
         var picture = s.Place("家具", "画框");
@@ -144,7 +144,7 @@ public class CameraTests
     }
 
     [Fact]
-    public void R16_ZoomAndVerticalAngleAreClamped()
+    public void ZoomAndVerticalAngleAreClamped()
     {
         var s = Room.Start();
         Assert.Equal(4.2f, Distance(s), 3);
@@ -160,7 +160,7 @@ public class CameraTests
     }
 
     [Fact]
-    public void R16_ADragBegunOverUiDoesNotOrbit()
+    public void ADragBegunOverUiDoesNotOrbit()
     {
         var s = Room.Start();
         var before = s.CameraObject.transform.position;
@@ -170,7 +170,7 @@ public class CameraTests
     }
 
     [Fact]
-    public void R16_OrbitStopsBeforeTheSelectedWallPropTurnsAway()
+    public void OrbitStopsBeforeTheSelectedWallPropTurnsAway()
     {
         var s = Room.Start();
         var picture = s.Place("家具", "画框");

@@ -8,7 +8,7 @@ public class PropTests
     static bool OnCell(float v) => System.Math.Abs(System.Math.Abs(v * 10) % 2 - 1) < 1e-3;
 
     [Fact]
-    public void R5_PlaceAGroundProp()
+    public void PlaceAGroundProp()
     {
         var s = Room.Start();
         s.Open("家具", "沙发");
@@ -35,7 +35,7 @@ public class PropTests
     }
 
     [Fact]
-    public void R5_PlaceAWallPropOnTheWallFacingTheCamera()
+    public void PlaceAWallPropOnTheWallFacingTheCamera()
     {
         var s = Room.Start();
         var picture = s.Place("家具", "画框");
@@ -62,7 +62,7 @@ public class PropEditTests
     static Sprite SureSprite(RoomScene s) => s.Handle.SureBtn.GetComponent<Image>().sprite;
 
     [Fact]
-    public void R6_DragFollowsFloorCellsAndStopsAtTheEdge()
+    public void DragFollowsFloorCellsAndStopsAtTheEdge()
     {
         var s = Room.Start();
         var sofa = s.Place("家具", "沙发");
@@ -94,7 +94,7 @@ public class PropEditTests
     [InlineData(180, "家具", "画框", 2)]
     [InlineData(-90, "装潢", "窗户", 0)]
     [InlineData(90, "装潢", "窗户", 0)]
-    public void R6_WallPropsReachEveryEdgeOfTheirWallAndStopThere(float orbit, string category, string child, int turns)
+    public void WallPropsReachEveryEdgeOfTheirWallAndStopThere(float orbit, string category, string child, int turns)
     {
         var s = Room.Start();
         s.Orbit(orbit);
@@ -111,7 +111,7 @@ public class PropEditTests
     }
 
     [Fact]
-    public void R6_ACellOfAnotherSurfaceSendsTheHandleBack()
+    public void ACellOfAnotherSurfaceSendsTheHandleBack()
     {
         var s = Room.Start();
         var sofa = s.Place("家具", "沙发");
@@ -122,7 +122,7 @@ public class PropEditTests
     }
 
     [Fact]
-    public void R7_RotateTurnsFloorPropsAboutYAndWallPropsAboutZ()
+    public void RotateTurnsFloorPropsAboutYAndWallPropsAboutZ()
     {
         var s = Room.Start();
         var sofa = s.Place("家具", "沙发");
@@ -137,7 +137,7 @@ public class PropEditTests
     }
 
     [Fact]
-    public void R8_R9_BlockedCellsRefuseConfirmUntilMovedClear()
+    public void BlockedCellsRefuseConfirmUntilMovedClear()
     {
         var s = Room.Start();
         var sofa = s.Place("家具", "沙发");
@@ -167,7 +167,7 @@ public class PropEditTests
     }
 
     [Fact]
-    public void R8_CellsOverNoRoomCellAreBlocked()
+    public void CellsOverNoRoomCellAreBlocked()
     {
         var s = Room.Start();
         var sofa = s.Place("家具", "沙发");
@@ -179,7 +179,7 @@ public class PropEditTests
     [Theory]
     [InlineData("家具", "地毯", "家具", "沙发", 0.2f, 0)]
     [InlineData("装潢", "窗户", "家具", "画框", 0, 0.2f)]
-    public void R8_ACarpetOrStickerIsBlockedOnlyByItsOwnKind(string category, string sticker, string propCategory, string prop, float dx, float dy)
+    public void ACarpetOrStickerIsBlockedOnlyByItsOwnKind(string category, string sticker, string propCategory, string prop, float dx, float dy)
     {
         var s = Room.Start();
         var first = s.Place(category, sticker);
@@ -195,7 +195,7 @@ public class PropEditTests
     }
 
     [Fact]
-    public void R9_APlantDroppedOnTheTableTopStandsOnIt()
+    public void APlantDroppedOnTheTableTopStandsOnIt()
     {
         var s = Room.Start();
         var table = s.Place("家具", "桌子");
@@ -214,7 +214,7 @@ public class PropEditTests
 public class PropSelectTests
 {
     [Fact]
-    public void R10_CancelCollectsANewPropAndResetsAPlacedOne()
+    public void CancelCollectsANewPropAndResetsAPlacedOne()
     {
         var s = Room.Start();
         var sofa = s.Place("家具", "沙发");
@@ -234,7 +234,7 @@ public class PropSelectTests
     }
 
     [Fact]
-    public void R10_CancelCollectsABlockedPropAfterTheMenuClosed()
+    public void CancelCollectsABlockedPropAfterTheMenuClosed()
     {
         var s = Room.Start();
         var sofa = s.Place("家具", "沙发");
@@ -248,7 +248,7 @@ public class PropSelectTests
     }
 
     [Fact]
-    public void R11_CollectRemovesThePropAndReturnsItsCount()
+    public void CollectRemovesThePropAndReturnsItsCount()
     {
         var s = Room.Start();
         var table = s.Place("家具", "桌子");
@@ -268,7 +268,7 @@ public class PropSelectTests
     }
 
     [Fact]
-    public void R11_CollectKeepsTheTopGridsOfOtherProps()
+    public void CollectKeepsTheTopGridsOfOtherProps()
     {
         var s = Room.Start();
         var table = s.Place("家具", "桌子");
@@ -283,7 +283,7 @@ public class PropSelectTests
     }
 
     [Fact]
-    public void R12_SelectAPlacedPropByClickOrListItem()
+    public void SelectAPlacedPropByClickOrListItem()
     {
         var s = Room.Start();
         var sofa = s.Place("家具", "沙发");
@@ -306,7 +306,7 @@ public class PropSelectTests
     }
 
     [Fact]
-    public void R12_AListItemIsRefusedWhileItsWallIsFaded()
+    public void AListItemIsRefusedWhileItsWallIsFaded()
     {
         var s = Room.Start();
         var picture = s.Place("家具", "画框");

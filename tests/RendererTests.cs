@@ -8,7 +8,7 @@ using Xunit;
 public class RendererTests
 {
     [Fact]
-    public void L1_ShadowCasterFollowsCameraAndTargetAndHandsOnItsMatrices()
+    public void ShadowCasterFollowsCameraAndTargetAndHandsOnItsMatrices()
     {
         var s = RendererScene.Load();
         EngineHost.RunFrame();
@@ -33,7 +33,7 @@ public class RendererTests
     }
 
     [Fact]
-    public void L1_ShadowAreaAndPassAreClamped()
+    public void ShadowAreaAndPassAreClamped()
     {
         var s = RendererScene.Load();
         EngineHost.RunFrame();
@@ -53,7 +53,7 @@ public class RendererTests
     }
 
     [Fact]
-    public void L1_L2_ASecondCasterOrManagerRemovesItself()
+    public void ASecondCasterOrManagerRemovesItself()
     {
         var s = RendererScene.Load();
         EngineHost.RunFrame();
@@ -74,7 +74,7 @@ public class RendererTests
     }
 
     [Fact]
-    public void L2_BakedGIScalesACopyOfTheProbes()
+    public void BakedGIScalesACopyOfTheProbes()
     {
         var s = RendererScene.Load();
         EngineHost.RunFrame();
@@ -92,7 +92,7 @@ public class RendererTests
     }
 
     [Fact]
-    public void L2_NoProbesLogsTheError()
+    public void NoProbesLogsTheError()
     {
         var s = RendererScene.Load();
         s.GI.lightProbes = null;
@@ -101,7 +101,7 @@ public class RendererTests
     }
 
     [Fact]
-    public void L3_CharacterInstancesDrawOnceAFrameWithTheirBlock()
+    public void CharacterInstancesDrawOnceAFrameWithTheirBlock()
     {
         var s = RendererScene.Load();
         int draws = Graphics.instancedDrawCount;
@@ -127,7 +127,7 @@ public class RendererTests
     }
 
     [Fact]
-    public void L4_CrowdStandsOnThePositionMeshVertices()
+    public void CrowdStandsOnThePositionMeshVertices()
     {
         var s = RendererScene.Load();
         EngineHost.RunFrame();
@@ -142,7 +142,7 @@ public class RendererTests
     }
 
     [Fact]
-    public void L5_UtilsScreenshotAndPaths()
+    public void UtilsScreenshotAndPaths()
     {
         RendererScene.Load();
         string path = Path.Combine(Path.GetTempPath(), "l5-shot.jpg");

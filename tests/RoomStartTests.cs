@@ -8,7 +8,7 @@ public class RoomStartTests
     static readonly int baseMap = Shader.PropertyToID("_BaseMap");
 
     [Fact]
-    public void R1_StartLaysGridsBuildsTheListsAndFadesTheNearWall()
+    public void StartLaysGridsBuildsTheListsAndFadesTheNearWall()
     {
         var s = Room.Start();
         var grid = MeshGridHandler.instance;
@@ -48,7 +48,7 @@ public class RoomStartTests
     }
 
     [Fact]
-    public void R2_CategoriesOpenCloseAndSwitch()
+    public void CategoriesOpenCloseAndSwitch()
     {
         var s = Room.Start();
         s.Click(s.Entry("家具"));
@@ -78,7 +78,7 @@ public class RoomStartTests
     }
 
     [Fact]
-    public void R3_FilterShowsAllInUseOrUnused()
+    public void FilterShowsAllInUseOrUnused()
     {
         var s = Room.Start();
         // Before a sub-category is chosen, a filter lists nothing.
@@ -106,7 +106,7 @@ public class RoomStartTests
     }
 
     [Fact]
-    public void R4_FloorAndWallFinishes()
+    public void FloorAndWallFinishes()
     {
         var s = Room.Start();
         s.Open("装潢", "地板");
@@ -134,7 +134,7 @@ public class RoomStartTests
     }
 
     [Fact]
-    public void R17_ExitQuitsTheHostLoop()
+    public void ExitQuitsTheHostLoop()
     {
         var s = Room.Start();
         s.Click(s.View.ExitEditorBtn);
@@ -145,7 +145,7 @@ public class RoomStartTests
     }
 
     [Fact]
-    public void R18_MenuSaveClosesTheOpenMenu()
+    public void MenuSaveClosesTheOpenMenu()
     {
         var s = Room.Start();
         s.Open("家具", "沙发");
