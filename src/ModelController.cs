@@ -67,7 +67,7 @@ public class ModelController : MonoBehaviour
     /// <param name="panel"></param>
     /// <param name="offset"></param>
     /// <param name="model"></param>
-    public void InitEvent(UIPanelCtrl panel, Transform offset, GameObject model, ScenePropComponet com, (Vector3, ObjectDirection) getEulerAngles, Material material,DIYModelData data)
+    public void InitEvent(UIPanelCtrl panel, Transform offset, GameObject model, ScenePropComponet com, (Vector3, ObjectDirection) euler, Material material,DIYModelData data)
     {
         m_panel = panel;
         propCom = com;
@@ -75,7 +75,7 @@ public class ModelController : MonoBehaviour
 
         OffsetTrans = offset;
 
-        ModelDirType = getEulerAngles.Item2;
+        ModelDirType = euler.Item2;
         CurTransform = this.transform;
         ModelTrans = model.transform;
 
@@ -125,7 +125,7 @@ public class ModelController : MonoBehaviour
             {
                 m_panel.OnClickProp(this);
                 
-                InitSideEvent(getEulerAngles.Item1, () =>
+                InitSideEvent(euler.Item1, () =>
                 {
                     // The short delays let the side placement settle before snapping, then let
                     // snapping finish before the edit bar is positioned from the final transform.

@@ -115,7 +115,7 @@ namespace Sollevia.Renderer
             return rotCameraMatrix * transCameraMatrix;
         }
 
-        private static Matrix4x4 GetOrthogonalityMatrix(float left, float right, float bottom,
+        private static Matrix4x4 GetOrthographicMatrix(float left, float right, float bottom,
             float top, float near, float far)
         {
             // A symmetric box of ±projectorSize; near and far are positive distances along the
@@ -135,7 +135,7 @@ namespace Sollevia.Renderer
                 projector.transform.forward, projector.transform.position);
             // projectorSize stays at its initial 1 until a characterTarget exists, so the shadow
             // box is 2x2 without a target.
-            Matrix4x4 projectMatrix = GetOrthogonalityMatrix(-projectorSize, projectorSize, -projectorSize, projectorSize,
+            Matrix4x4 projectMatrix = GetOrthographicMatrix(-projectorSize, projectorSize, -projectorSize, projectorSize,
                 shadowAreaNearClip, shadowAreaFarClip);
             CMShadowCasterPass.shadowViewMatrix = viewMatrix;
             CMShadowCasterPass.shadowProjectMatrix = projectMatrix;
